@@ -1,0 +1,7 @@
+namespace JumpnBounce.Interfaces
+{
+    interface IMakeHorizontalEnemyTurn
+    {
+        bool Enabled { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace JumpnBounce.Interfaces
+{
+    interface IMakeVerticalEnemyTurn
+    {
+        bool Enabled { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace JumpnBounce.Interfaces
+{
+    interface IMakeEnemyTurn
+    {
+        bool Enabled { get; set; }
+    }
+}

@@ -1,0 +1,4 @@
+namespace DeRail_2D.Components.Threading
+{
+    public delegate void WorkItem();
+}

@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+using DeRail_2D.Components;
+using DeRail_2D.Components.Draw;
+
+namespace DeRail_2D.Components.Objects.Particles
+{
+    public class ParticleSystem : DeRailObject
+    {
+        protected GraphicsDevice GraphicsDevice;
+
+        protected Texture2D Texture;
+        protected Effect Effect;
+        protected Matrix ViewProjection;
+
+        protected int bufferinuse = 0;
+        protected Vector2[] WorldsData;
+        protected float[] AlphasData;
+        protected bool HasActiveParticles = false;
+
+        protected List<Particle> Particles = new List<Particle>();
+        protected Texture2D[] WorldsTexture = new Texture2D[2];
+        protected Texture2D[] AlphasTexture = new Texture2D[2];
+
+        public Vector3 ScaleFactor = Vector3.One;
+
+        public ParticleSystem(GraphicsDevice gd, Effect effect, Texture2D texture, Vector2 position, int num)
+        {
+            Particles = new List<Particle>(num);
+            
+            GraphicsDevice = gd;
+            Effect = effect;
+            Vector2 ws;
+            Vector2 wds;
+            float wvdx;
+            float wvdy;
+            int offsetType;
+            WorldsTexture[0] = ParticleFactory.CreateStorageTexture(gd, SurfaceFormat.Vector2, num, 16, 2, out offsetType, out ws, out wds, out wvdx);
+            WorldsTexture[1] = ParticleFactory.CreateStorageTexture(gd, SurfaceFormat.Vector2, num, 16, 2, out offsetType, out ws, out wds, out wvdx);
+            WorldsData = new Vector2[offsetType];
+            int aoft;
+            Vector2 aas;
+            Vector2 aads;
+            AlphasTexture[0] = ParticleFactory.CreateStorageTexture(gd, SurfaceFormat.Single, num, 1, 1, out aoft, out aas, out aads, out wvdy);
+            AlphasTexture[1] = ParticleFactory.CreateStorageTexture(gd, SurfaceFormat.Single, num, 1, 1, out aoft, out aas, out aads, out wvdy);
+            AlphasData = new float[aoft];
+            SetTexture(texture);
+            Position = position;
+            Matrix view = Matrix.CreateLookAt(new Vector3(640, -360, 1), new Vector3(640, -360, 0), Vector3.Up);
+            Matrix proj = Matrix.CreateOrthographic(1280, 720, 0, 10);
+            ViewProjection = view * proj;
+            Effect.Parameters["ViewProjection"].SetValue(ViewProjection);
+            Effect.Parameters["WorldInstances"].SetValue(ws);
+            Effect.Parameters["WorldInstanceDeltas"].SetValue(wds);
+            Effect.Parameters["WorldValueDelta"].SetValue(wvdx);
+            Effect.Parameters["W_HP"].SetValue(wvdx * 0.5f);
+            Effect.Parameters["A_HP"].SetValue(wvdy * 0.5f);
+            Effect.Parameters["AlphaInstances"].SetValue(aas);
+            Effect.Parameters["AlphaInstanceDeltas"].SetValue(aads);
+        }
+
+        ~ParticleSystem()
+        {
+            WorldsTexture[0].Dispose();
+            WorldsTexture[1].Dispose();
+            AlphasTexture[0].Dispose();
+            AlphasTexture[1].Dispose();
+        }
+
+        public void SetTexture(Texture2D texture)
+        {
+            Texture = texture;
+            Effect.Parameters["Texture"].SetValue(Texture);
+            ScaleFactor = new Vector3(Texture.Width, Texture.Height, 1);
+        }
+
+        public override void Update(GameTime gameTime)
+        {
+            if (!HasActiveParticles)
+                return;
+            float DT = (float)gameTime.ElapsedGameTime.TotalSeconds;
+
+            for (int i = 0; i < Particles.Count; i++)
+            {
+                Particles[i].Update(DT);
+            }
+        }
+
+        public virtual void Flush()
+        {
+            for (int i = 0; i < Particles.Count; i++)
+            {
+                Particles[i].Kill();
+            }
+            HasActiveParticles = false;
+        }
+
+        public void ActivatedParticles()
+        {
+            HasActiveParticles = true;
+        }
+
+        protected void ClearDataArrays()
+        {
+            for (int i = 0; i < WorldsData.Length; i++)
+            {
+                WorldsData[i] = Vector2.Zero;
+                if (i < AlphasData.Length)
+                    AlphasData[i] = 0;
+            }
+        }
+
+        public override void Draw(GameTime gameTime)
+        {
+            if (!HasActiveParticles)
+                return;
+            int aliveCount = 0;
+            int batchNum = 0;
+
+            for (int i = Particles.Count - 1; i >= 0; i--)
+            {
+                if (Particles[i].AddToMatrices(ref WorldsData, ref AlphasData, batchNum))
+                {
+                    batchNum++;
+                    aliveCount++;
+                    if (batchNum == 16384)
+                    {
+                        DrawCurrentBatch(batchNum);
+                        batchNum = 0;
+                    }
+                }
+            }
+
+            DrawCurrentBatch(batchNum);
+
+            //Stop drawing if no particles are alive
+            if (aliveCount == 0)
+                HasActiveParticles = false;
+
+            base.Draw(gameTime);
+        }
+
+        protected virtual void DrawCurrentBatch(int num)
+        {
+            if ((num < 1) || (num > 16384))
+                return;
+
+            WorldsTexture[bufferinuse].SetData<Vector2>(WorldsData);
+            AlphasTexture[bufferinuse].SetData<System.Single>(AlphasData);
+
+            Effect.Parameters["ParticleWorlds"].SetValue(WorldsTexture[bufferinuse]);
+            Effect.Parameters["ParticleAlphas"].SetValue(AlphasTexture[bufferinuse]);
+
+            bufferinuse++;
+            if (bufferinuse > 1)
+            {
+                bufferinuse = 0;
+            }
+
+            Effect.Begin();
+
+            Effect.CurrentTechnique.Passes[0].Begin();
+
+            GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, 4 * num, 0, 2 * num);
+
+            Effect.CurrentTechnique.Passes[0].End();
+            Effect.End();
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+using DeRail_2D.Components.Objects;
+
+namespace DeRail_2D.Components.Physics
+{
+    public enum CollisionTypes
+    {
+        CT_UP,
+        CT_DOWN,
+        CT_LEFT,
+        CT_RIGHT,
+        CT_WORLD,
+        CT_OBJECT
+    };
+}
