@@ -83,7 +83,7 @@ namespace Tilesets
 
                 int drawncount = 0;
 
-                spritebatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Texture, SaveStateMode.SaveState);
+                spritebatch.Begin(SpriteSortMode.Texture, BlendState.NonPremultiplied);
 
                 int tilestodraw = 0;
                 for (int i = 0; i < DrawBuffer.Count; i++)
@@ -95,7 +95,7 @@ namespace Tilesets
                         if (tilestodraw > 500)
                         {
                             spritebatch.End();
-                            spritebatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Texture, SaveStateMode.SaveState);
+                            spritebatch.Begin(SpriteSortMode.Texture, BlendState.NonPremultiplied);
                             tilestodraw = 0;
                         }
                         tileset.DrawTile(view, newposition, DrawBuffer[i].TileID, spritebatch);

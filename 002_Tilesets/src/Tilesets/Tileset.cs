@@ -186,7 +186,7 @@ namespace Tilesets
             if (finaldestination.Width < 1 || finaldestination.Height < 1)
                 return;
 
-            spritebatch.Begin(SpriteBlendMode.AlphaBlend);
+            spritebatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             spritebatch.Draw(this.Texture, finaldestination, newdestination, Color.White);
             spritebatch.End();
         }

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 using DeRail_2D;
 using DeRail_2D.Components;
@@ -13,8 +12,6 @@ using DeRail_2D.Components.Sound;
 using DeRail_2D.Components.Objects;
 using DeRail_2D.Components.Physics;
 using DeRail_2D.Components.Objects.Particles;
-using DeRail_2D.Components.Parallax;
-using DeRail_2D.Components.Input;
 using DeRail_2D.Components.GUI;
 using DeRail_2D.Components.GameStates;
 
@@ -111,7 +108,7 @@ namespace JumpnBounce
             base.Update(gameTime);
         }
 
-        protected override void OnExiting(object sender, EventArgs args)
+        protected override void OnExiting(object sender, ExitingEventArgs args)
         {
             base.OnExiting(sender, args);
         }

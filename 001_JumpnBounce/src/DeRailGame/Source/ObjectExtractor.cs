@@ -11,7 +11,6 @@ using DeRail_2D.Components;
 using Tilesets;
 using Microsoft.Xna.Framework.Graphics.PackedVector;
 using DeRail_2D.Components.Objects;
-using DeRail_2D.Components.Parallax;
 using DeRail_2D.Components.GameStates;
 
 namespace JumpnBounce

@@ -37,9 +37,9 @@ namespace JumpnBounce.DrawManagers
             if (Texture == null)
             {
                 Texture = new Texture2D(game.GraphicsDevice, 1280, 720,
-                        1, TextureUsage.None, SurfaceFormat.Color);
+                        false, SurfaceFormat.Color);
                 Screen = new Texture2D(game.GraphicsDevice, 1280, 720,
-                        1, TextureUsage.None, SurfaceFormat.Color);
+                        false, SurfaceFormat.Color);
             }
         }
 
@@ -53,13 +53,13 @@ namespace JumpnBounce.DrawManagers
             {
                 prevSubscribers = Subscribers.Count;
                 int i = 0;
-                Game.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Texture, SaveStateMode.SaveState);
+                Game.SpriteBatch.Begin(SpriteSortMode.Texture, BlendState.NonPremultiplied);
                 foreach (DeRailObject obj in Subscribers)
                 {
                     if (i > 300)
                     {
                         Game.SpriteBatch.End();
-                        Game.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Texture, SaveStateMode.SaveState);
+                        Game.SpriteBatch.Begin(SpriteSortMode.Texture, BlendState.NonPremultiplied);
                         i = 0;
                     }
 
@@ -77,12 +77,12 @@ namespace JumpnBounce.DrawManagers
                     i++;
                 }
                 Game.SpriteBatch.End();
-                Game.GraphicsDevice.SetRenderTarget(0, null);
-                PuzzleState.RenderTarget.GetTexture().GetData(data);
+                Game.GraphicsDevice.SetRenderTarget(null);
+                PuzzleState.RenderTarget.GetData(data);
                 Texture.SetData(data);
-                Game.GraphicsDevice.SetRenderTarget(0, PuzzleState.RenderTarget);
+                Game.GraphicsDevice.SetRenderTarget(PuzzleState.RenderTarget);
             }
-            Game.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Texture, SaveStateMode.SaveState);
+            Game.SpriteBatch.Begin(SpriteSortMode.Texture, BlendState.NonPremultiplied);
             Game.SpriteBatch.Draw(Texture, Vector2.Zero, Color.White);
             Game.SpriteBatch.End();
             base.DrawLogic(gameTime);

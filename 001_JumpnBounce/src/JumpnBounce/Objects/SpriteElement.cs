@@ -17,7 +17,6 @@ using JumpnBounce.GameStates;
 using JumpnBounce.Objects.Pickups;
 using JumpnBounce.ParticleSystems;
 using JumpnBounce.DrawManagers;
-using JumpnBounce.Objects.EndGame;
 
 namespace JumpnBounce.Objects
 {

@@ -10,7 +10,6 @@ using DeRail_2D.Components.Draw;
 using JumpnBounce.GameStates;
 using JumpnBounce.Objects;
 using JumpnBounce.Objects.Pickups;
-using JumpnBounce.Objects.EndGame;
 
 namespace JumpnBounce.ParticleSystems
 {

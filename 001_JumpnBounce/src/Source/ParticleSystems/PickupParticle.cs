@@ -3,10 +3,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
-using DeRail;
-using DeRail.Components.Save_Load;
 using DeRail_2D.Components.GameStates;
-using DeRail_2D.Components.Objects.Components;
 using DeRail_2D.Components;
 using DeRail_2D.Components.Objects.Particles;
 #endregion

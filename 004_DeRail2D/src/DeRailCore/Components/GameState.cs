@@ -391,9 +391,8 @@ namespace DeRail_2D.Components.GameStates
         {
             GraphicsDevice.Clear(Color.Black);
             SpriteBatch.Begin(
-                SpriteBlendMode.AlphaBlend,
                 SpriteSortMode.Deferred,
-                SaveStateMode.SaveState
+                BlendState.NonPremultiplied
                 );
             SpriteBatch.Draw(
                 StandardLoadingScreen, new Vector2(

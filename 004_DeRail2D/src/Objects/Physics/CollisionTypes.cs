@@ -12,6 +12,18 @@ namespace DeRail_2D.Components.Physics
         CT_LEFT,
         CT_RIGHT,
         CT_WORLD,
-        CT_OBJECT
+        CT_OBJECT,
+        CT_NONE,
+        Solid,
+        Stompable,
+        Deadly,
+        Interactable,
+        Big,
+        Event,
+        Small,
+        PlayerObject,
+        PhysicsAffected,
+        Enemy,
+        Platform
     };
 }

@@ -11,6 +11,14 @@ namespace DeRail_2D.Components.Physics
     {
         PHYSICS_GRAVITY,
         PHYSICS_MOVEABLE,
-        PHYSICS_STATIC
+        PHYSICS_STATIC,
+        PT_GRAVITY = PHYSICS_GRAVITY,
+        Gravity = PHYSICS_GRAVITY,
+        Rigid = PHYSICS_MOVEABLE,
+        Fixed,
+        Particle,
+        Object,
+        None,
+        Collider
     }
 }

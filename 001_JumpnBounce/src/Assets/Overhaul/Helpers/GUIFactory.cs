@@ -13,6 +13,7 @@ using DeRail_2D.Components.Sound;
 using Microsoft.Xna.Framework.Graphics;
 using DeRail_2D.Components;
 using DeRailInput;
+using Content = DeRail_2D.Components.Content;
 
 namespace JumpnBounce.GUI_Stuff
 {

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 using DeRail_2D;
 using DeRail_2D.Components;
 using DeRail_2D.Components.Draw;
-using DeRail_2D.Components.Input;
 using DeRail_2D.Components.Objects;
 using DeRail_2D.Components.GameStates;
 
@@ -21,13 +20,13 @@ namespace JumpnBounce.DrawManagers
         {
             int count = 0;
             //  Set Sprite Draw Parameters
-            Game.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            Game.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             foreach (DeRailObject o in Subscribers)
             {
                 if (count > 300)
                 {
                     Game.SpriteBatch.End();
-                    Game.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+                    Game.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                     count = 0;
                 }
                 if (o != null)

@@ -14,10 +14,8 @@ using DeRail_2D.Components.Update;
 using System.Xml.Serialization;
 using System.IO;
 using JumpnBounce.GUI_Stuff;
-using Sprites.Animsprites;
 using DeRail_2D.Components.Sound;
 using DeRail_2D.Components.GUI;
-using DeRail_2D.Components.Parallax;
 using JumpnBounce.DrawManagers;
 using DeRailInput;
 
@@ -230,7 +228,7 @@ namespace JumpnBounce.GameStates
         protected override void PreDrawLogic(GameTime gameTime)
         {
             if (RenderTarget != null)
-                GraphicsDevice.SetRenderTarget(0, RenderTarget);
+                GraphicsDevice.SetRenderTarget(RenderTarget);
             
             base.PreDrawLogic(gameTime);
         }
@@ -239,10 +237,10 @@ namespace JumpnBounce.GameStates
         {
             if (RenderTarget != null)
             {
-                GraphicsDevice.SetRenderTarget(0, null);
-                Texture = RenderTarget.GetTexture();
+                GraphicsDevice.SetRenderTarget(null);
+                Texture = RenderTarget;
                 GraphicsDevice.Clear(Color.Black);
-                SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+                SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                 SpriteBatch.Draw(Texture, JumpnBounce.DownScale ? Game.SafeArea1280p : Game.ViewPort.View, Color.White);
                 SpriteBatch.End();
             }

@@ -6,6 +6,8 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using DeRail_2D;
 using DeRail_2D.Components;
+using DeRail_2D.Components.Objects;
+using DeRail_2D.Components.GameStates;
 using DeRail_2D.Components.Objects.Particles;
 
 namespace JumpnBounce.ParticleSystems

@@ -1,13 +1,12 @@
 namespace JumpnBounce.Objects.Enemies
 {
     using DeRail_2D.Components.GameStates;
-    using DeRail_2D.Components.Managers;
     using DeRail_2D.Components.Objects;
     using DeRail_2D.Components.Objects.Particles;
     using DeRail_2D.Components.Physics;
-    using JumpnBounce.Interfaces;
-    using JumpnBounce.ParticleSystems;
-    using JumpnBounce.Statics;
+    using global::JumpnBounce.Interfaces;
+    using global::JumpnBounce.ParticleSystems;
+    using global::JumpnBounce.Statics;
     using Microsoft.Xna.Framework;
     using Sprites;
 

@@ -3,7 +3,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using DeRail_2D.Components.Objects;
-using DeRail;
 using Sprites;
 using DeRail_2D.Components.Physics;
 using JumpnBounce.Statics;

@@ -2,7 +2,6 @@
 using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using DeRail_2D.Components.Save_Load;
 using DeRail_2D.Components.GameStates;
 using System.Xml.Serialization;
 using JumpnBounce.Statics;

@@ -243,7 +243,7 @@ namespace JumpnBounce.GameStates
         /// </summary>
         protected override void DrawLogic( GameTime gameTime )
         {
-            GraphicsDevice.Clear( Color.TransparentBlack );
+            GraphicsDevice.Clear( Color.Transparent );
         }
     }
 }

@@ -1,5 +1,4 @@
 #if _ANDROID_
-using Android.App;
 #endif
 using System;
 using DeRail_2D;
@@ -7,10 +6,8 @@ using DeRail_2D.Components.Objects;
 using DeRail_2D.Components.Physics;
 using DeRail_2D.Components.Sound;
 using DeRail_2D.Components.GameStates;
-using DeRail_2D.Nodes;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using DeRail_2D.Renderer;
 using DeRailInput;
 using Sprites;
 using Tilesets;
@@ -85,16 +82,16 @@ namespace JumpnBounce.Objects
             if (Enabled == false)
                 return;
 
-            if (obj is JumpnBounce.Objects.PlayerObject)
+            if (obj is global::JumpnBounce.Objects.PlayerObject)
             {
-                if (((JumpnBounce.Objects.PlayerObject)obj).Smashing == true || ((JumpnBounce.Objects.PlayerObject)obj).UpSmashing == true)
+                if (((global::JumpnBounce.Objects.PlayerObject)obj).Smashing == true || ((global::JumpnBounce.Objects.PlayerObject)obj).UpSmashing == true)
                 {
                     if (other_v1.Y != 0 && other_v2.Y == 0)
                     {
                         SoundManager.PlayCue("Break_1",this);
                         Enabled = false;
                         DrawEnabled = false;
-                        ((JumpnBounce.Objects.PlayerObject)obj).Smashing = false;
+                        ((global::JumpnBounce.Objects.PlayerObject)obj).Smashing = false;
                         collisionTypes.Clear();
                         SaveGame.PuzzleRun.Current.CurrentExtrasScore += GlobalSettings.Instance.BreakBlock_Points;
                         Break();

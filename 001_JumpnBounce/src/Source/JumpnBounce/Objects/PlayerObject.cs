@@ -1,5 +1,4 @@
 #if _ANDROID_
-using Android.App;
 #endif
 using System;
 using DeRail_2D;
@@ -7,11 +6,9 @@ using DeRail_2D.Components.Objects;
 using DeRail_2D.Components.Physics;
 using DeRail_2D.Components.Sound;
 using DeRail_2D.Components.GameStates;
-using DeRail_2D.Nodes;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using DeRail_2D.Renderer;
 using DeRailInput;
 using Sprites;
 using Tilesets;
@@ -123,7 +120,7 @@ namespace JumpnBounce.Objects
             if (SaveGame.PuzzleRun.Current.Lives < 0 && SaveGame.PuzzleRun.Current.CurrentExtraLife <= 0)
                 return;
 
-            if (obj is JumpnBounce.Objects.Enemies.Enemy)
+            if (obj is global::JumpnBounce.Objects.Enemies.Enemy)
             {
                 if ((LostLife == false) && (timeSinceLastDeath > 0.2f))
                 {

@@ -127,7 +127,6 @@ namespace DeRail_2D
                 if (adap.Description.Contains("PerfHUD"))
                 {
                     e.GraphicsDeviceInformation.Adapter = adap;
-                    e.GraphicsDeviceInformation.DeviceType = DeviceType.Reference;
                     break;
                 }
             }
@@ -216,7 +215,7 @@ namespace DeRail_2D
             PerformanceTracker.DrawEnd();
         }
 
-        protected override void OnExiting(Object sender, EventArgs args)
+        protected override void OnExiting(Object sender, ExitingEventArgs args)
         {
             WorkManager.StopAll();
 

@@ -22,22 +22,7 @@ namespace DeRail_2D.Components.Draw
 
         public override void DrawLogic(GameTime gameTime)
          {
-             {
-                 // set special states we need for rendering.
-                 GraphicsDevice.RenderState.AlphaBlendEnable = true;
-                 GraphicsDevice.RenderState.AlphaBlendOperation = BlendFunction.Add;
-                 GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-                 GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
-                 GraphicsDevice.RenderState.AlphaTestEnable = true;
-                 GraphicsDevice.RenderState.AlphaFunction = CompareFunction.Greater;
-                 GraphicsDevice.RenderState.ReferenceAlpha = 0;
-                 GraphicsDevice.RenderState.CullMode = CullMode.None;
-                 GraphicsDevice.RenderState.DepthBufferEnable = false;
-                 GraphicsDevice.VertexDeclaration = ParticleVertex.VertexDeclaration();
-                 GraphicsDevice.Indices = ParticleFactory.IndexBuffer();
-                 GraphicsDevice.Vertices[0].SetSource(
-                     ParticleFactory.VertexBuffer(), 0, 20);
-             }
+             Game.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
              foreach (DeRailObject go in Subscribers)
              {
                  if (go != null)
@@ -59,26 +44,12 @@ namespace DeRail_2D.Components.Draw
                      }
                  }
              }
-             GraphicsDevice.RenderState.DepthBufferEnable = true;
+             Game.SpriteBatch.End();
             base.DrawLogic(gameTime);
          }
         public override void DrawLogic(GameTime gameTime, string technique)
         {
-            {
-                // set special states we need for rendering.
-                GraphicsDevice.RenderState.AlphaBlendEnable = true;
-                GraphicsDevice.RenderState.AlphaBlendOperation = BlendFunction.Add;
-                GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-                GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
-                GraphicsDevice.RenderState.AlphaTestEnable = true;
-                GraphicsDevice.RenderState.AlphaFunction = CompareFunction.Greater;
-                GraphicsDevice.RenderState.ReferenceAlpha = 0;
-                GraphicsDevice.RenderState.CullMode = CullMode.None;
-                GraphicsDevice.VertexDeclaration = ParticleVertex.VertexDeclaration();
-                GraphicsDevice.Indices = ParticleFactory.IndexBuffer();
-                GraphicsDevice.Vertices[0].SetSource(
-                    ParticleFactory.VertexBuffer(), 0, 20);
-            }
+            Game.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             foreach (DeRailObject go in Subscribers)
             {
                 if (go != null)
@@ -100,6 +71,7 @@ namespace DeRail_2D.Components.Draw
                     }
                 }
             }
+            Game.SpriteBatch.End();
             base.DrawLogic(gameTime,technique);
         }
     }

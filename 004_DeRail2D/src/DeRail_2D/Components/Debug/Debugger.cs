@@ -42,7 +42,7 @@ namespace DeRail_2D.Components.Debug
             if (!Show)
                 return;
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             drawString = "";
             if (Instance.Log.Count >= 20)
             {

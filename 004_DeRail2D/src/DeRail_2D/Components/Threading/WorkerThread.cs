@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Diagnostics;
 using System.Threading;
 using DeRail_2D.Components.Debug;
 
@@ -44,7 +43,6 @@ namespace DeRail_2D.Components.Threading
 					core = AvailableCores[i];
 				}
 			}
-			Thread.CurrentThread.SetProcessorAffinity(new int[] { core });
 		}
 
 		public WorkerThread(WorkManager manager)

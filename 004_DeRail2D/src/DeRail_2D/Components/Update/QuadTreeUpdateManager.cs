@@ -1,9 +1,7 @@
 using System;
 using DeRail_2D.Utils.UpdateTree;
-using DeRail_2D.Utils.UpdateTree.Nodes;
 using DeRail_2D.Components.Objects;
 using Microsoft.Xna.Framework;
-using QuadTreeNode = DeRail_2D.Utils.UpdateTree.Nodes.Node;
 using DeRail_2D.Components.Debug;
 
 namespace DeRail_2D.Components.Update

@@ -21,7 +21,6 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Sprites;
 using Tilesets;
-using Cinematics;
 namespace JumpnBounce.GameStates
 {
     public class PuzzleState : GameState
@@ -107,7 +106,7 @@ namespace JumpnBounce.GameStates
             Current = this;
             if (RenderTarget == null)
             {
-                RenderTarget = new RenderTarget2D(Game.GraphicsDevice, 1280, 720, 0, SurfaceFormat.Color);
+                RenderTarget = new RenderTarget2D(Game.GraphicsDevice, 1280, 720, false, SurfaceFormat.Color, DepthFormat.None, 0, RenderTargetUsage.PreserveContents);
             }
             if (PuzzleRun.Current == null)
             {
@@ -200,40 +199,40 @@ namespace JumpnBounce.GameStates
                 ObjectManager.ObjectTree = new OctTree(Map.GetEdges());
                 if (BreakablePS.GetSystem(20)==null)
                 {
-                    Effect effect = Game.Content.Load<Effect>("Shaders\\Particles");
-                    new BreakablePS(GraphicsDevice, effect.Clone(GraphicsDevice), Game.Content.Load<Texture2D>("Particles\\Spin"), 20);
-                    new BreakablePS(GraphicsDevice, effect.Clone(GraphicsDevice), Game.Content.Load<Texture2D>("Particles\\Spin2"), 21);
-                    new BreakablePS(GraphicsDevice, effect.Clone(GraphicsDevice), Game.Content.Load<Texture2D>("Particles\\Spin3"), 22);
-                    new BreakablePS(GraphicsDevice, effect.Clone(GraphicsDevice), Game.Content.Load<Texture2D>("Particles\\Spin4"), 23);
-                    new BreakablePS(GraphicsDevice, effect.Clone(GraphicsDevice), Game.Content.Load<Texture2D>("Particles\\Spin5"), 24);
-                    new BreakablePS(GraphicsDevice, effect.Clone(GraphicsDevice), Game.Content.Load<Texture2D>("Particles\\Spin6"), 25);
-                    new BreakablePS(GraphicsDevice, effect.Clone(GraphicsDevice), Game.Content.Load<Texture2D>("Particles\\Spin7"), 26); 
+                    Effect effect = null;
+                    new BreakablePS(GraphicsDevice, effect, Game.Content.Load<Texture2D>("Particles\\Spin"), 20);
+                    new BreakablePS(GraphicsDevice, effect, Game.Content.Load<Texture2D>("Particles\\Spin2"), 21);
+                    new BreakablePS(GraphicsDevice, effect, Game.Content.Load<Texture2D>("Particles\\Spin3"), 22);
+                    new BreakablePS(GraphicsDevice, effect, Game.Content.Load<Texture2D>("Particles\\Spin4"), 23);
+                    new BreakablePS(GraphicsDevice, effect, Game.Content.Load<Texture2D>("Particles\\Spin5"), 24);
+                    new BreakablePS(GraphicsDevice, effect, Game.Content.Load<Texture2D>("Particles\\Spin6"), 25);
+                    new BreakablePS(GraphicsDevice, effect, Game.Content.Load<Texture2D>("Particles\\Spin7"), 26); 
 
-                    new PickupPS(GraphicsDevice, effect.Clone(GraphicsDevice), Game.Content.Load<Texture2D>("Particles\\200_particle"), 200);
-                    new PickupPS(GraphicsDevice, effect.Clone(GraphicsDevice), Game.Content.Load<Texture2D>("Particles\\400_particle"), 400); 
-                    new PickupPS(GraphicsDevice, effect.Clone(GraphicsDevice), Game.Content.Load<Texture2D>("Particles\\600_particle"), 600); 
-                    new PickupPS(GraphicsDevice, effect.Clone(GraphicsDevice),  Game.Content.Load<Texture2D>("Particles\\800_particle"), 800); 
-                    new PickupPS(GraphicsDevice, effect.Clone(GraphicsDevice),  Game.Content.Load<Texture2D>("Particles\\1k_particle"), 1000); 
-                    new PickupPS(GraphicsDevice, effect.Clone(GraphicsDevice),  Game.Content.Load<Texture2D>("Particles\\1up_particle"), 1 );
+                    new PickupPS(GraphicsDevice, effect, Game.Content.Load<Texture2D>("Particles\\200_particle"), 200);
+                    new PickupPS(GraphicsDevice, effect, Game.Content.Load<Texture2D>("Particles\\400_particle"), 400); 
+                    new PickupPS(GraphicsDevice, effect, Game.Content.Load<Texture2D>("Particles\\600_particle"), 600); 
+                    new PickupPS(GraphicsDevice, effect,  Game.Content.Load<Texture2D>("Particles\\800_particle"), 800); 
+                    new PickupPS(GraphicsDevice, effect,  Game.Content.Load<Texture2D>("Particles\\1k_particle"), 1000); 
+                    new PickupPS(GraphicsDevice, effect,  Game.Content.Load<Texture2D>("Particles\\1up_particle"), 1 );
 
                 }
                 if (EnemyPS.GetSystem() == null)
                 {
-                    Effect effect = Game.Content.Load<Effect>("Shaders\\Particles");
-                    new EnemyPS(GraphicsDevice, effect.Clone(GraphicsDevice), Game.Content.Load<Texture2D>("Particles\\enemyparticle"));
+                    Effect effect = null;
+                    new EnemyPS(GraphicsDevice, effect, Game.Content.Load<Texture2D>("Particles\\enemyparticle"));
                 }
                 ObjectManager.RegisterObject(EnemyPS.GetSystem());
                 if (PlayerPS.GetSystem() == null)
                 {
-                    Effect effect = Game.Content.Load<Effect>("Shaders\\Particles");
-                    new PlayerPS(GraphicsDevice, effect.Clone(GraphicsDevice), Game.Content.Load<Texture2D>("Particles\\playerparticle"));
+                    Effect effect = null;
+                    new PlayerPS(GraphicsDevice, effect, Game.Content.Load<Texture2D>("Particles\\playerparticle"));
                 }
                 ObjectManager.RegisterObject(PlayerPS.GetSystem());
 
                 if (SplatPS.GetSystem() == null)
                 {
-                    Effect effect = Game.Content.Load<Effect>("Shaders\\Particles");
-                    new SplatPS(GraphicsDevice, effect.Clone(GraphicsDevice), Game.Content.Load<Texture2D>("Sprites\\character_death"));
+                    Effect effect = null;
+                    new SplatPS(GraphicsDevice, effect, Game.Content.Load<Texture2D>("Sprites\\character_death"));
                 }
                 ObjectManager.RegisterObject(SplatPS.GetSystem());
                 ObjectManager.RegisterObject(BreakablePS.GetSystem(20));
@@ -303,12 +302,12 @@ namespace JumpnBounce.GameStates
             }
             if (RenderTarget != null)
             {
-                GraphicsDevice.SetRenderTarget(0, RenderTarget);
+                GraphicsDevice.SetRenderTarget(RenderTarget);
             }
             
             if (MapParts != null)
             {
-                GraphicsDevice.Clear(new Microsoft.Xna.Framework.Graphics.Color(LevelSettings.BackgroundColor));
+                GraphicsDevice.Clear(new Microsoft.Xna.Framework.Color(LevelSettings.BackgroundColor));
 
                 if (background != null)
                 {
@@ -343,9 +342,9 @@ namespace JumpnBounce.GameStates
                     }
                     SpriteBatch.End();
                 }
-                SpriteBatch.Begin(SpriteBlendMode.AlphaBlend,
+                SpriteBatch.Begin(
                     SpriteSortMode.Immediate,
-                    SaveStateMode.SaveState);
+                    BlendState.NonPremultiplied);
                 Rectangle Position = new Rectangle((int)(Game.ViewPort.Position.X), (int)(Game.ViewPort.Position.Y), Game.ViewPort.View.Width, Game.ViewPort.View.Height);
                 for (int i = 0; i < MapParts.Count; i++)
                 {
@@ -359,30 +358,30 @@ namespace JumpnBounce.GameStates
         protected override void PostDrawLogic(GameTime gameTime)
         {
 
-            SpriteBatch.Begin(SpriteBlendMode.AlphaBlend,
+            SpriteBatch.Begin(
                     SpriteSortMode.Deferred,
-                    SaveStateMode.SaveState);
+                    BlendState.NonPremultiplied);
             if (DrawSplat)
             {
                 if (SplatSprite != null)
                 {
-                    SplatSprite.Draw(SplatPos - Game.ViewPort.Position, "Idle", true, Direction.Right, Game.ViewPort.View, SpriteBatch, new Microsoft.Xna.Framework.Graphics.Color(1, 1, 1, SplatAlpha));
+                    SplatSprite.Draw(SplatPos - Game.ViewPort.Position, "Idle", true, 0, Game.ViewPort.View, SpriteBatch, new Microsoft.Xna.Framework.Color(1, 1, 1, SplatAlpha));
                 }
             }
             if(Game.Paused || ((JumpnBounce)Game).PauseTime > 0f)
             {
-                SpriteBatch.Draw(FreezeBackground, Vector2.Zero, Microsoft.Xna.Framework.Graphics.Color.White);
+                SpriteBatch.Draw(FreezeBackground, Vector2.Zero, Microsoft.Xna.Framework.Color.White);
             }
             SpriteBatch.End();
             if (RenderTarget != null)
             {
-                GraphicsDevice.SetRenderTarget(0, null);
-                Texture = RenderTarget.GetTexture();
-                    GraphicsDevice.Clear(new Microsoft.Xna.Framework.Graphics.Color(LevelSettings.BackgroundColor));
-                    SpriteBatch.Begin(SpriteBlendMode.AlphaBlend,
+                GraphicsDevice.SetRenderTarget(null);
+                Texture = RenderTarget;
+                    GraphicsDevice.Clear(new Microsoft.Xna.Framework.Color(LevelSettings.BackgroundColor));
+                    SpriteBatch.Begin(
                         SpriteSortMode.Deferred,
-                        SaveStateMode.SaveState);
-                    SpriteBatch.Draw(Texture, JumpnBounce.DownScale ? Game.SafeArea1280p : Game.ViewPort.View, new Microsoft.Xna.Framework.Graphics.Color(1, 1, 1, alpha));
+                        BlendState.NonPremultiplied);
+                    SpriteBatch.Draw(Texture, JumpnBounce.DownScale ? Game.SafeArea1280p : Game.ViewPort.View, new Microsoft.Xna.Framework.Color(1, 1, 1, alpha));
                     SpriteBatch.End();
 
             }
@@ -405,7 +404,7 @@ namespace JumpnBounce.GameStates
                 {
                     if (PartRenderTarget == null)
                     {
-                        PartRenderTarget = new RenderTarget2D(GraphicsDevice, 640, 360, 0, SurfaceFormat.Color);
+                        PartRenderTarget = new RenderTarget2D(GraphicsDevice, 640, 360, false, SurfaceFormat.Color, DepthFormat.None);
                     }
                     const int width = 640;
                     const int height = 360;
@@ -422,13 +421,13 @@ namespace JumpnBounce.GameStates
                         Game.ViewPort.Position.X = mapBegin.X;
                         while (Game.ViewPort.Position.X < mapEnd.X)
                         {
-                            GraphicsDevice.SetRenderTarget(0, PartRenderTarget);
-                            GraphicsDevice.Clear(Microsoft.Xna.Framework.Graphics.Color.TransparentBlack);
+                            GraphicsDevice.SetRenderTarget(PartRenderTarget);
+                            GraphicsDevice.Clear(Microsoft.Xna.Framework.Color.Transparent);
                             Map.Position = -Game.ViewPort.Position;
                             Map.Draw(Tilesets, Game.SpriteBatch);
-                            GraphicsDevice.SetRenderTarget(0, null);
-                            Texture2D texture = new Texture2D(GraphicsDevice, width, height, 0, TextureUsage.AutoGenerateMipMap, SurfaceFormat.Color);
-                            PartRenderTarget.GetTexture().GetData<Color>(data);
+                            GraphicsDevice.SetRenderTarget(null);
+                            Texture2D texture = new Texture2D(GraphicsDevice, width, height, false, SurfaceFormat.Color);
+                            PartRenderTarget.GetData<Color>(data);
                             texture.SetData<Color>(data);
                             MapParts.Add(new MapPart(Game.ViewPort.Position, texture));
                             Game.ViewPort.Position.X += width;

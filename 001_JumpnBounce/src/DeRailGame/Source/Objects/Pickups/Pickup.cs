@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using DeRail_2D;
 using DeRail_2D.Components;
 using Sprites;
-using Sprites.Animsprites;
 using DeRail_2D.Components.Update;
 using DeRail_2D.Components.Draw;
 using DeRail_2D.Components.Physics;

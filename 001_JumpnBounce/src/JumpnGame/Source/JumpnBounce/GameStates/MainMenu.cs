@@ -53,7 +53,7 @@ namespace JumpnBounce.GameStates
             {
                 int total = (int)(((float)this.LoadProgress / (float)this.TotalLoadAmount) * 100);
 
-                this.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+                this.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                 this.SpriteBatch.DrawString(font, "Loading: " + total.ToString() + "%", new Vector2(200, 50), Color.White);
                 this.SpriteBatch.End();
             }

@@ -1,6 +1,5 @@
 namespace JumpnBounce.ParticleSystems
 {
-    using DeRail_2D.Components.Managers;
     using DeRail_2D.Components.Objects;
     using DeRail_2D.Components.Objects.Particles;
     using Microsoft.Xna.Framework;

@@ -4,7 +4,7 @@ namespace JumpnBounce.SaveGame
     using System.IO;
     using System.Xml.Serialization;
     using Microsoft.Xna.Framework.Storage;
-    using JumpnBounce.Statics;
+    using global::JumpnBounce.Statics;
     using DeRail_2D;
 
     public class SaveGame

@@ -4,9 +4,7 @@ namespace JumpnBounce.SaveGame
     using System.IO;
     using DeRail_2D;
     using DeRail_2D.Components.GUI;
-    using DeRail_2D.Components.Input;
-    using DeRail_2D.Components.Managers;
-    using JumpnBounce.Statics;
+    using global::JumpnBounce.Statics;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.GamerServices;
     using Microsoft.Xna.Framework.Input;

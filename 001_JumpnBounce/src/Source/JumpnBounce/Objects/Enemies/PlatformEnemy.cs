@@ -1,15 +1,12 @@
 #if _ANDROID_
-using Android.App;
 #endif
 using DeRail_2D;
 using DeRail_2D.Components.Objects;
 using DeRail_2D.Components.Physics;
 using DeRail_2D.Components.Sound;
 using DeRail_2D.Components.GameStates;
-using DeRail_2D.Nodes;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using DeRail_2D.Renderer;
 using DeRailInput;
 using Sprites;
 using Tilesets;

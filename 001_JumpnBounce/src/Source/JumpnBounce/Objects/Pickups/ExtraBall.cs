@@ -1,12 +1,11 @@
 namespace JumpnBounce.Objects.Pickups
 {
     using DeRail_2D.Components.GameStates;
-    using DeRail_2D.Components.Managers;
     using DeRail_2D.Components.Objects;
     using DeRail_2D.Components.Sound;
-    using JumpnBounce.ParticleSystems;
-    using JumpnBounce.SaveGame;
-    using JumpnBounce.Statics;
+    using global::JumpnBounce.ParticleSystems;
+    using global::JumpnBounce.SaveGame;
+    using global::JumpnBounce.Statics;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Audio;
     using Sprites;

@@ -54,14 +54,6 @@ namespace DeRail_2D.Components.Objects.Particles
             Matrix view = Matrix.CreateLookAt(new Vector3(640, -360, 1), new Vector3(640, -360, 0), Vector3.Up);
             Matrix proj = Matrix.CreateOrthographic(1280, 720, 0, 10);
             ViewProjection = view * proj;
-            Effect.Parameters["ViewProjection"].SetValue(ViewProjection);
-            Effect.Parameters["WorldInstances"].SetValue(ws);
-            Effect.Parameters["WorldInstanceDeltas"].SetValue(wds);
-            Effect.Parameters["WorldValueDelta"].SetValue(wvdx);
-            Effect.Parameters["W_HP"].SetValue(wvdx * 0.5f);
-            Effect.Parameters["A_HP"].SetValue(wvdy * 0.5f);
-            Effect.Parameters["AlphaInstances"].SetValue(aas);
-            Effect.Parameters["AlphaInstanceDeltas"].SetValue(aads);
         }
 
         ~ParticleSystem()
@@ -75,7 +67,6 @@ namespace DeRail_2D.Components.Objects.Particles
         public void SetTexture(Texture2D texture)
         {
             Texture = texture;
-            Effect.Parameters["Texture"].SetValue(Texture);
             ScaleFactor = new Vector3(Texture.Width, Texture.Height, 1);
         }
 
@@ -150,26 +141,18 @@ namespace DeRail_2D.Components.Objects.Particles
             if ((num < 1) || (num > 16384))
                 return;
 
-            WorldsTexture[bufferinuse].SetData<Vector2>(WorldsData);
-            AlphasTexture[bufferinuse].SetData<System.Single>(AlphasData);
-
-            Effect.Parameters["ParticleWorlds"].SetValue(WorldsTexture[bufferinuse]);
-            Effect.Parameters["ParticleAlphas"].SetValue(AlphasTexture[bufferinuse]);
-
-            bufferinuse++;
-            if (bufferinuse > 1)
+            // Each particle's world matrix (rows of Vector2 pairs, y up) drawn with the SpriteBatch
+            SpriteBatch spriteBatch = DeRailGame.Instance.SpriteBatch;
+            Vector2 origin = new Vector2(Texture.Width, Texture.Height) * 0.5f;
+            for (int i = 0; i < num; i++)
             {
-                bufferinuse = 0;
+                Vector2 xAxis = WorldsData[(i * 8) + 0];
+                Vector2 yAxis = WorldsData[(i * 8) + 2];
+                Vector2 translation = WorldsData[(i * 8) + 6];
+                spriteBatch.Draw(Texture, new Vector2(translation.X, -translation.Y), null, new Color(1f, 1f, 1f, AlphasData[i]),
+                    -(float)Math.Atan2(xAxis.Y, xAxis.X), origin,
+                    new Vector2(xAxis.Length() / Texture.Width, yAxis.Length() / Texture.Height), SpriteEffects.None, 0);
             }
-
-            Effect.Begin();
-
-            Effect.CurrentTechnique.Passes[0].Begin();
-
-            GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, 4 * num, 0, 2 * num);
-
-            Effect.CurrentTechnique.Passes[0].End();
-            Effect.End();
         }
     }
 }

@@ -21,13 +21,13 @@ namespace DeRail_2D.Components.Draw
         public override void DrawLogic(GameTime gameTime)
         {
             int count = 0;
-            Game.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Texture, SaveStateMode.SaveState);
+            Game.SpriteBatch.Begin(SpriteSortMode.Texture, BlendState.NonPremultiplied);
             foreach (DeRailObject go in Subscribers)
             {
                 if (count > 300)
                 {
                     Game.SpriteBatch.End();
-                    Game.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Texture, SaveStateMode.SaveState);
+                    Game.SpriteBatch.Begin(SpriteSortMode.Texture, BlendState.NonPremultiplied);
                     count = 0;
                 }
                 if (go != null)

@@ -36,30 +36,22 @@ namespace DeRail_2D.Components.Objects.Particles
         public static readonly VertexElement[] VertexElements = new VertexElement[]
         {
             new VertexElement(
-                0,      // stream number
                 0,      // offset to the beginning of the Vector2 in bytes
                 VertexElementFormat.Vector2,    // the type of data. Vector2 is 2 floats.
-                VertexElementMethod.Default,
                 VertexElementUsage.Position,    // its usage in the shader.
                 0                     // there are numerous VertexElements with Position usage
                                       // hence, this is the index to specifiy which one. since
                                       // we only have one, pass in 0.
                 ),
             new VertexElement(
-                0,
                 sizeof(float) * 2,
                 VertexElementFormat.Vector2,
-                VertexElementMethod.Default,
-
                 VertexElementUsage.TextureCoordinate, 
                 0
                 ),
            new VertexElement(
-                0,
                 sizeof(float) * 4,
                 VertexElementFormat.Single,
-                VertexElementMethod.Default,
-                
                 VertexElementUsage.TextureCoordinate,
                 1
                 )
@@ -74,7 +66,7 @@ namespace DeRail_2D.Components.Objects.Particles
         public static VertexDeclaration VertexDeclaration(GraphicsDevice GD)
         {
             if (vertex_declaration == null)
-                vertex_declaration = new VertexDeclaration(GD, VertexElements);
+                vertex_declaration = new VertexDeclaration(VertexElements);
 
             return vertex_declaration;
         }

@@ -24,7 +24,7 @@ namespace DeRail_2D.Components.Objects.Particles
 		{
 			if (vertex_buffer == null)
 			{
-				vertex_buffer = new VertexBuffer(GD, 20 * 4 * BatchSize, BufferUsage.WriteOnly);
+				vertex_buffer = new VertexBuffer(GD, ParticleVertex.VertexDeclaration(GD), 4 * BatchSize, BufferUsage.WriteOnly);
 				List<ParticleVertex> VertexData = new List<ParticleVertex>(BatchSize * 4);
 				for (int id = 0; id < BatchSize; id++)
 				{
@@ -52,7 +52,7 @@ namespace DeRail_2D.Components.Objects.Particles
 		{
 			if (index_buffer == null)
 			{
-				index_buffer = new IndexBuffer(GD, sizeof(short) * 6 * BatchSize, BufferUsage.WriteOnly, IndexElementSize.SixteenBits);
+				index_buffer = new IndexBuffer(GD, IndexElementSize.SixteenBits, 6 * BatchSize, BufferUsage.WriteOnly);
 				List<short> IndexData = new List<short>(BatchSize * 6);
 				for (int indexId = 0; indexId < BatchSize; indexId++)
 				{
@@ -99,7 +99,7 @@ namespace DeRail_2D.Components.Objects.Particles
 			InstanceDeltas = new Microsoft.Xna.Framework.Vector2(1f / Instances.X, 1f / Instances.Y);
 			ValueDelta = 1f / (float)(dim * instancepixelswidth);
 			size = dim * instancepixelswidth * (dim * instancepixelswidth);
-			return new Texture2D(gd, dim * instancepixelswidth, dim * instancepixelswidth, 1, TextureUsage.None, format);
+			return new Texture2D(gd, dim * instancepixelswidth, dim * instancepixelswidth, false, format);
 		}
 
 	}

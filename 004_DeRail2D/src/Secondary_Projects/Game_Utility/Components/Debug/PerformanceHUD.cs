@@ -32,7 +32,7 @@ namespace DeRail_2D.Components.Debug
 
             string value = string.Format( "FPS: {0}\nUPS: {1}\n\nAverages:\nUpdate: {2}\nDraw: {3}", Game.PerformanceTracker.FPS, Game.PerformanceTracker.UPS, Game.PerformanceTracker.AverageUpdate.ToString( "0.00" ), Game.PerformanceTracker.AverageDraw.ToString( "0.00" ) );
 
-            Game.SpriteBatch.Begin( SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState );
+            Game.SpriteBatch.Begin( SpriteSortMode.Deferred, BlendState.NonPremultiplied );
             Game.SpriteBatch.Draw( Texture, Position, Color.White );
             Game.SpriteBatch.DrawString( Font, value, Position + TextOffset, Color.Black );
             Game.SpriteBatch.End();

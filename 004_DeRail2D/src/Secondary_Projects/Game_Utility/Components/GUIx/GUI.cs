@@ -14,7 +14,6 @@ using DeRailInput;
 
 namespace DeRail_2D.Components.GUI
 {
-    public delegate void GUIGUIDelegate(GUI gui);
 
     /// <summary>
     /// This class allows for creation of graphical user interfaces
@@ -64,7 +63,7 @@ namespace DeRail_2D.Components.GUI
         [XmlAttribute("InFocus")]
         public string InFocusName = "";
 
-        public Color BackgroundColor = Color.TransparentBlack;
+        public Color BackgroundColor = Color.Transparent;
 
         [XmlIgnore]
         public GUIGUIDelegate OnActivate;
@@ -452,11 +451,11 @@ namespace DeRail_2D.Components.GUI
         /// <param name="gameTime"></param>
         public virtual void Draw( GameTime gameTime )
         {
-            if( BackgroundColor != Color.TransparentBlack ) {
+            if( BackgroundColor != Color.Transparent ) {
                 GraphicsDevice.Clear( BackgroundColor );
             }
 
-            SpriteBatch.Begin( SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState );
+            SpriteBatch.Begin( SpriteSortMode.Deferred, BlendState.NonPremultiplied );
 
             //Draw controls from bottom to top
             foreach (GUIControl c in Controls)

@@ -22,13 +22,13 @@ namespace JumpnBounce.DrawManagers
         public override void DrawLogic(GameTime gameTime)
         {
             int flushtime = 0;
-            Game.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Texture, SaveStateMode.SaveState);
+            Game.SpriteBatch.Begin(SpriteSortMode.Texture, BlendState.NonPremultiplied);
             foreach (DeRailObject obj in Subscribers)
             {
                 if (flushtime > 300)
                 {
                     Game.SpriteBatch.End();
-                    Game.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Texture, SaveStateMode.SaveState);
+                    Game.SpriteBatch.Begin(SpriteSortMode.Texture, BlendState.NonPremultiplied);
                     flushtime = 0;
                 }
 

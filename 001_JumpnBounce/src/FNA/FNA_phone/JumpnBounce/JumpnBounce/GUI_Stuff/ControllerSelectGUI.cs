@@ -1,13 +1,9 @@
 using System.Collections.Generic;
-using DeRail_2D.Components.GUI.GUIs;
 using DeRail_2D.Components.GUI;
-using DeRail_2D.Components.GUI.DeRail_GUI_Objects;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using JumpnBounce.GUI_Stuff;
-using DeRail_2D.Components.GUI.Events;
-using JumpnBounce.Menus;
 using DeRailInput;
 using JumpnBounce.SaveGame;
 using DeRail_2D.Components.GameStates;

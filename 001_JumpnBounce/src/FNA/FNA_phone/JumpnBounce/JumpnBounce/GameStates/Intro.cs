@@ -4,7 +4,6 @@ using DeRail_2D.Components.GameStates;
 using DeRail_2D;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
-using DeRail_2D.Helpers;
 using Sprites;
 using JumpnBounce.GUI_Stuff;
 using Microsoft.Xna.Framework.Input;
@@ -64,7 +63,7 @@ namespace JumpnBounce.GameStates
         {
             font = Game.Content.Load<SpriteFont>("Fonts\\Pixels_34");
 
-            RenderTarget = new RenderTarget2D(Game.GraphicsDevice, 1280, 720, 0, SurfaceFormat.Color);
+            RenderTarget = new RenderTarget2D(Game.GraphicsDevice, 1280, 720, false, SurfaceFormat.Color, DepthFormat.None);
             base.PreLoad();
         }
 
@@ -121,7 +120,7 @@ namespace JumpnBounce.GameStates
             if (font != null)
             {
                 int loadpercentage = (int)(((float)LoadProgress / (float)TotalLoadAmount) * 100f);
-                SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+                SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                 SpriteBatch.DrawString(font,
                                         "Loading: " + loadpercentage + "%",
                                         new Vector2(200, 50),
@@ -201,10 +200,10 @@ namespace JumpnBounce.GameStates
         {
             if (RenderTarget != null)
             {
-                GraphicsDevice.SetRenderTarget(0, RenderTarget);
+                GraphicsDevice.SetRenderTarget(RenderTarget);
                 GraphicsDevice.Clear(Color.Black);
 
-                SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+                SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                 if (LogoStage)
                 {
                     logo_sprite.Draw(new Vector2(Game.ViewPort.View.X + Game.ViewPort.View.Width / 2, Game.ViewPort.View.Y + Game.ViewPort.View.Height / 2),
@@ -225,15 +224,15 @@ namespace JumpnBounce.GameStates
                 }
                 SpriteBatch.End();
 
-                GraphicsDevice.SetRenderTarget(0, null);
-                Texture = RenderTarget.GetTexture();
+                GraphicsDevice.SetRenderTarget(null);
+                Texture = RenderTarget;
             }
 
             if (Texture != null)
             {
                 GraphicsDevice.Clear(Color.Black);
 
-                SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+                SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                 SpriteBatch.Draw(Texture, Vector2.Zero, new Color(1f, 1f, 1f, (LogoStage ? LogoAlpha : WarningAlpha)));
                 SpriteBatch.End();
             }

@@ -249,6 +249,10 @@ namespace DeRail_2D.Components.Sound {
 			}
 		}
 
+		public static void StopCue(string name, object owner) {
+			SoundManager.StopCue(name, owner, AudioStopOptions.AsAuthored, false);
+		}
+
 		public static void StopCue(string name, object owner, AudioStopOptions stopoptions, bool needstoown) {
 			if (Instance != null) {
 				Instance.pStopCue(name, owner, stopoptions, needstoown);
@@ -260,6 +264,10 @@ namespace DeRail_2D.Components.Sound {
 				return Instance.pPauseCue(name, owner, pauser, needstoown);
 			}
 			return false;
+		}
+
+		public static bool ResumeCue(string name, object owner, object pauser) {
+			return SoundManager.ResumeCue(name, owner, pauser, false);
 		}
 
 		public static bool ResumeCue(string name, object owner, object pauser, bool needstoown) {
