@@ -32,14 +32,14 @@ namespace Tilesets
         {
             Tilemap loaded = null;
 
-            if (File.Exists("Content\\Maps\\" + filename + ".map") && filename != "")
+            if (File.Exists("Content/Maps/" + filename + ".map") && filename != "")
             {
                 Stream tm = null;
                 XmlSerializer deserializer = new XmlSerializer(typeof(Tilemap));
 
                 try
                 {
-                    tm = new FileStream("Content\\Maps\\" + filename + ".map",
+                    tm = new FileStream("Content/Maps/" + filename + ".map",
                         FileMode.Open, FileAccess.Read, FileShare.None);
                     loaded = (Tilemap)deserializer.Deserialize(tm);
                 }
@@ -64,7 +64,7 @@ namespace Tilesets
 
                 try
                 {
-                    tm = new FileStream("Content\\Maps\\" + filename + ".map",
+                    tm = new FileStream("Content/Maps/" + filename + ".map",
                         FileMode.Create, FileAccess.Write, FileShare.None);
                     serializer.Serialize(tm, this);
 

@@ -56,9 +56,9 @@ namespace Tilesets
 
             TilesetList list = new TilesetList();
 
-            if (File.Exists("Content\\Tilesets.xml"))
+            if (File.Exists("Content/Tilesets.xml"))
             {
-                Stream file = File.OpenRead("Content\\Tilesets.xml");
+                Stream file = File.OpenRead("Content/Tilesets.xml");
                 XmlSerializer reader = new XmlSerializer(typeof(TilesetList));
                 list = (TilesetList)reader.Deserialize(file);
                 file.Close();

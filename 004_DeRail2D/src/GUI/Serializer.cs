@@ -23,7 +23,7 @@ namespace DeRail_2D.Components.GUI
 
             try
             {
-                stream = File.Create( @"Content\GUI.xml" );
+                stream = File.Create( @"Content/GUI.xml" );
                 serializer.Serialize( stream, data );
             }
             catch (Exception ex)
@@ -47,7 +47,7 @@ namespace DeRail_2D.Components.GUI
          
             try
             {
-                stream = File.OpenRead( @"Content\GUI.xml" );
+                stream = File.OpenRead( @"Content/GUI.xml" );
                 data = serializer.Deserialize( stream ) as GUILibrary;
                 data.Instanciate();
             }

@@ -94,7 +94,7 @@ namespace Sprites
 
         public bool LoadTexture(GraphicsDevice gd)
         {
-            if (!String.IsNullOrEmpty(TextureName) && File.Exists("Content\\" + TextureName))
+            if (!String.IsNullOrEmpty(TextureName) && File.Exists("Content/" + TextureName))
             {
                 return true;
             }

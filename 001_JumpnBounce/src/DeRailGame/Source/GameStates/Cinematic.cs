@@ -185,7 +185,7 @@ namespace JumpnBounce.GameStates
         {
             ObjectManager.ObjectTree = new OctTree(new Vector4(0, 1280, 720, 0));
 
-            FileStream serializestream = File.OpenRead("Content\\Cinematics\\" + Name + ".xml");
+            FileStream serializestream = File.OpenRead("Content/Cinematics/" + Name + ".xml");
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(List<SerializedCinematicObject>),

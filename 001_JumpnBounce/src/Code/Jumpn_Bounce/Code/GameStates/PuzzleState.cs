@@ -257,9 +257,9 @@ namespace JumpnBounce.GameStates
                 if (WOTs == null)
                 {
                     WOTs = new List<WOTileset>();
-                    if (File.Exists("Content\\Tilesets\\ObjectTileSet.xml"))
+                    if (File.Exists("Content/Tilesets/ObjectTileSet.xml"))
                     {
-                        Stream stream = File.OpenRead("Content\\Tilesets\\ObjectTileSet.xml");
+                        Stream stream = File.OpenRead("Content/Tilesets/ObjectTileSet.xml");
                         WOTs.Add((WOTileset)WOTSerializer.Deserialize(stream));
                         stream.Close();
                     }

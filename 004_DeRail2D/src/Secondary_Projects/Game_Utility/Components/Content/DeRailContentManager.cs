@@ -56,15 +56,15 @@ namespace DeRail_2D.Components.Content
             XmlSerializer serializer = new XmlSerializer( typeof( List<DeRailTextureDefinition> ) );
             try {
                 FileStream stream;
-                if( File.Exists( @"Content\TextureDefinitions.xml" ) ) {
-                    stream = File.OpenRead( @"Content\TextureDefinitions.xml" );
+                if( File.Exists( @"Content/TextureDefinitions.xml" ) ) {
+                    stream = File.OpenRead( @"Content/TextureDefinitions.xml" );
                     Instance.TextureDefinitions = (List<DeRailTextureDefinition>)serializer.Deserialize( stream );
                     stream.Close();
                 }
                 else {
                     Instance.TextureDefinitions = new List<DeRailTextureDefinition>();
                 }
-                stream = File.OpenRead( @"Content\BaseTextureDefinitions.xml" );
+                stream = File.OpenRead( @"Content/BaseTextureDefinitions.xml" );
                 List<DeRailTextureDefinition> baseDefinitions = (List<DeRailTextureDefinition>)serializer.Deserialize( stream );
                 stream.Close();
                 Instance.TextureDefinitions.AddRange( baseDefinitions );
@@ -90,7 +90,7 @@ namespace DeRail_2D.Components.Content
         {
             XmlSerializer serializer = new XmlSerializer( typeof( List<DeRailTextureDefinition> ) );
             try {
-                FileStream stream = File.Create( @"Content\TextureDefinitions.xml" );
+                FileStream stream = File.Create( @"Content/TextureDefinitions.xml" );
                 serializer.Serialize( stream, Instance.TextureDefinitions );
                 stream.Close();
             }
@@ -206,7 +206,7 @@ namespace DeRail_2D.Components.Content
         /// <returns>True on success</returns>
         public static bool SaveRequirements( List<ContentRequirement> requirements, string name )
         {
-            string path = @"Content\Requirements\" + name + ".xml";
+            string path = @"Content/Requirements/" + name + ".xml";
             try {
                 XmlSerializer serializer = new XmlSerializer( typeof( List<ContentRequirement> ) );
                 FileStream stream = File.Create( path );
@@ -226,7 +226,7 @@ namespace DeRail_2D.Components.Content
         /// <returns></returns>
         public static List<ContentRequirement> LoadRequirements( string name )
         {
-            string path = @"Content\Requirements\" + name + ".xml";
+            string path = @"Content/Requirements/" + name + ".xml";
             List<ContentRequirement> requirements = new List<ContentRequirement>();
             try {
                 XmlSerializer serializer = new XmlSerializer( typeof( List<ContentRequirement> ) );

@@ -77,7 +77,7 @@ namespace JumpnBounce.GameStates
 
             // We load the sprites, so we only have to do that once!
             TotalLoadAmount = 2;
-            Sprite.LoadAllInFolder("Content\\Sprites\\Import", Game.SpriteManager, Game.Content);
+            Sprite.LoadAllInFolder("Content/Sprites/Import", Game.SpriteManager, Game.Content);
 
             // Logo Sprite
             logo_sprite = Game.SpriteManager.GetSprite(40);

@@ -36,10 +36,10 @@ namespace JumpnBounce.Statics
 
         public static bool Load(string levelname)
         {
-            if (File.Exists("Content\\Maps\\" + levelname + ".txt"))
+            if (File.Exists("Content/Maps/" + levelname + ".txt"))
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(SerializableLevelSettings));
-                Stream reader = File.OpenRead("Content\\Maps\\" + levelname + ".txt");
+                Stream reader = File.OpenRead("Content/Maps/" + levelname + ".txt");
                 XmlReaderSettings settings = new XmlReaderSettings();
                 settings.XmlResolver = null;
                 XmlReader xmlReader = XmlReader.Create(reader, settings);
