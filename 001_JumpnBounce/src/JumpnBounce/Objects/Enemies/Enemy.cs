@@ -32,7 +32,6 @@ namespace JumpnBounce.Objects.Enemies
             physicsTypes.Add(PhysicsTypes.PT_GRAVITY);
             collisionTypes.Add(CollisionTypes.CT_DOWN);
             collisionTypes.Add(CollisionTypes.CT_UP);
-            collisionTypes.Add(CollisionTypes.CT_WORLD);
             collisionTypes.Add(CollisionTypes.CT_NONE);
         }
 

@@ -72,6 +72,10 @@ namespace JumpnBounce.Objects
             collisionTypes.Add(CollisionTypes.Stompable);
             collisionTypes.Add(CollisionTypes.Deadly);
             collisionTypes.Add(CollisionTypes.Interactable);
+            collisionTypes.Add(CollisionTypes.CT_UP);
+            collisionTypes.Add(CollisionTypes.CT_DOWN);
+            collisionTypes.Add(CollisionTypes.CT_LEFT);
+            collisionTypes.Add(CollisionTypes.CT_RIGHT);
 
             GoalPoint();
         }
