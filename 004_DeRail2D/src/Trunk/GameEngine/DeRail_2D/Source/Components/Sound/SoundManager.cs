@@ -28,6 +28,7 @@ namespace DeRail_2D.Components.Sound {
 		}
 
 		public override void Update(GameTime gameTime) {
+			AudioEngine.Update();
 			//Check for finished cues
 			if (Playing.Count > 0) {
 				for (int c = 0; c < Playing.Count; c++) {
