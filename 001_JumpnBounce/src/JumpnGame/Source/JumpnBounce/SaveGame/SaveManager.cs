@@ -91,6 +91,7 @@ namespace JumpnBounce.SaveGame
             }
             else if (this.ShouldSave)
             {
+                ShouldSave = false;
                 Save();
             }            
         }
