@@ -67,7 +67,7 @@ namespace DeRail_2D.Components.Content
                 stream = File.OpenRead( @"Content/BaseTextureDefinitions.xml" );
                 List<DeRailTextureDefinition> baseDefinitions = (List<DeRailTextureDefinition>)serializer.Deserialize( stream );
                 stream.Close();
-                Instance.TextureDefinitions.AddRange( baseDefinitions );
+                Instance.TextureDefinitions.AddRange( baseDefinitions.FindAll( d => !Instance.TextureDefinitions.Exists( t => t.Name == d.Name ) ) );
             }
             catch( Exception ex ) {
                 throw new Exception( "Could not load definitions: " + ex.Message );
