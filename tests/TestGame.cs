@@ -67,12 +67,17 @@ namespace Tests
             return SpinWait.SpinUntil(condition, 5000);
         }
 
-        /// <summary>Runs body with a fresh temporary working folder holding Content/Maps and Content/Requirements.</summary>
+        /// <summary>Runs body in a temporary working folder holding Content/Maps and the shipped Content/**/*.xml.</summary>
         public static void InTempFolder(Action body)
         {
             string folder = Path.Combine(Path.GetTempPath(), "jnb-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(folder, "Content", "Maps"));
-            Directory.CreateDirectory(Path.Combine(folder, "Content", "Requirements"));
+            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Content"), "*.xml", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine(folder, Path.GetRelativePath(AppContext.BaseDirectory, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
             Directory.SetCurrentDirectory(folder);
             try { body(); }
             finally

@@ -1,0 +1,106 @@
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using DeRail_2D.Components.Content;
+using DeRail_2D.Components.GUI;
+using DeRail_2D.Components.GUI.Controls;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The GUI library file, GUIBox and anchors (job 20).</summary>
+    public class GuiTests
+    {
+        /// <summary>Forgets the GUIs and serializer types held in memory, as a fresh start of the program would.</summary>
+        private class FreshStart : Serializer
+        {
+            public static void Now()
+            {
+                GUI.Current = null;
+                GUI.GetGUIs().Clear();
+                ((IDictionary)typeof(GUI).GetField("GUIsByName", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+                SupportedTypes.Clear();
+            }
+        }
+
+        [Fact]
+        public void SaveGUILibrary_WritesGuiXmlThatLoadGUILibraryReadsBack()
+        {
+            TestGame.Run(() => TestGame.InTempFolder(() =>
+            {
+                FreshStart.Now();
+                FontProvider.Add("Arial", TestGame.Game.Content.Load<SpriteFont>("Fonts/Arial"));
+                SpriteFont arial = FontProvider.Get("Arial");
+                GUIDelegate click = c => { };
+                GUIDelegateManager.Add("RoundTrip_Click", click);
+                GUI menu = new GUI("Menu") { InFocusName = "Play" };
+                menu.AddControl(new GUIButton { Name = "Play", Caption = "Play", FontName = "Arial", Position = new Vector2(10, 20), Order = 2, OnClick = click });
+                menu.AddControl(new GUILabel { Name = "Title", Caption = "Jump", FontName = "Arial", Anchor = GUIAnchor.TopCenter });
+                GUIBox box = new GUIBox { Name = "Box" };
+                box.Controls.Add(new GUILabel { Name = "Boxed", Caption = "In a box", FontName = "Arial" });
+                menu.AddControl(box);
+                GUI hud = new GUI("Hud");
+                hud.AddControl(new GUITexture { Name = "Panel", TextureName = "grey", AlignToSafeArea = true });
+                GUI.AddGUI(hud);
+                GUI.ActivateGUI(menu);
+
+                Serializer.SaveGUILibrary();
+                Assert.True(File.Exists("Content/GUI.xml"));
+                FreshStart.Now();
+                Serializer.SetupDefaultTypes();
+                Serializer.LoadGUILibrary();
+
+                Assert.Equal(new[] { "Hud", "Menu" }, GUI.GetGUIs().Select(g => g.Name));
+                Assert.Equal("Menu", GUI.Current.Name);
+                GUIButton play = Assert.IsType<GUIButton>(GUI.Current.GetControl("Play"));
+                Assert.Equal(("Play", "Arial", new Vector2(10, 20), 2, click), (play.Caption, play.FontName, play.Position, play.Order, play.OnClick));
+                Assert.Same(play, GUI.Current.InFocus);
+                Assert.Equal(GUIAnchor.TopCenter, Assert.IsType<GUILabel>(GUI.Current.GetControl("Title")).Anchor);
+                Assert.Equal("In a box", Assert.IsType<GUILabel>(GUI.Current.GetControl("Boxed")).Caption);
+                GUITexture panel = Assert.IsType<GUITexture>(GUI.GetGUIs()[0].GetControl("Panel"));
+                Assert.Equal(("grey", true), (panel.TextureName, panel.AlignToSafeArea));
+            }));
+        }
+
+        [Fact]
+        public void GUIBox_AddsItsChildControlsToItsGui()
+        {
+            TestGame.Run(() =>
+            {
+                GUI gui = new GUI("BoxHolder");
+                GUIBox box = new GUIBox { Name = "Box" };
+                GUILabel child = new GUILabel { Name = "Child" };
+                box.Controls.Add(child);
+                gui.AddControl(box);
+
+                gui.Initialize();
+
+                Assert.Same(child, gui.GetControl("Child"));
+                Assert.Same(gui, child.GUI);
+                Assert.Same(box, child.Parent);
+            });
+        }
+
+        [Theory]
+        [InlineData(GUIAnchor.TopLeft, 110, 205)]
+        [InlineData(GUIAnchor.TopCenter, 310, 205)]
+        [InlineData(GUIAnchor.TopRight, 510, 205)]
+        [InlineData(GUIAnchor.MiddleLeft, 110, 355)]
+        [InlineData(GUIAnchor.Center, 310, 355)]
+        [InlineData(GUIAnchor.MiddleRight, 510, 355)]
+        [InlineData(GUIAnchor.BottomLeft, 110, 505)]
+        [InlineData(GUIAnchor.BottomCenter, 310, 505)]
+        [InlineData(GUIAnchor.BottomRight, 510, 505)]
+        public void CalculatePosition_OffsetsTheControlFromItsAnchorInTheViewport(GUIAnchor anchor, float x, float y)
+        {
+            Rectangle viewport = new Rectangle(100, 200, 400, 300);
+            Vector2 offset = new Vector2(10, 5), none = Vector2.Zero;
+
+            Assert.Equal(new Vector2(x, y), GUIAnchors.CalculatePosition(ref offset, ref anchor, viewport));
+            Assert.Equal(new Vector2(x - 10, y - 5), GUIAnchors.CalculatePosition(ref none, ref anchor, viewport));
+        }
+    }
+}
