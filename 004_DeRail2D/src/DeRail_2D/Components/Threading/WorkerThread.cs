@@ -124,7 +124,6 @@ namespace DeRail_2D.Components.Threading
 			Thread.Priority = ThreadPriority.Highest;
 			if (!Thread.Join(5000))
 			{
-				Thread.Abort();
 				Stopped = true;
 				Debugger.WriteLine("Worker was forcibly put to sleep");
 			}
@@ -132,7 +131,7 @@ namespace DeRail_2D.Components.Threading
 
 		public void Kill()
 		{
-			Thread.Abort();
+			Stopping = true;
 		}
 	}
 }
