@@ -293,6 +293,7 @@ namespace DeRail_2D.Utils.UpdateTree {
 				}
 				ObjectsMutex.WaitOne();
 				Objects.Add(go);
+				RegisterObjectNode(go.OID, this);
 				ObjectsMutex.ReleaseMutex();
 
 				if (ShouldCreateChildren()) {
