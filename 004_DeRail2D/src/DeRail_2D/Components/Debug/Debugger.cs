@@ -48,7 +48,7 @@ namespace DeRail_2D.Components.Debug
             {
                 for (int i = Instance.Log.Count - 20; i < Instance.Log.Count; i++)
                 {
-                    if (i > 0)
+                    if (i > Instance.Log.Count - 20)
                         drawString += "\n" + Instance.Log[i];
                     else
                         drawString += Instance.Log[i];
