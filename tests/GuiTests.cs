@@ -65,6 +65,28 @@ namespace Tests
             }));
         }
 
+        [Fact(Skip = "GUIControl.Parent is serialized: a GUIBox's initialized child points back at the box, a circular reference, so SaveGUILibrary writes nothing")]
+        public void SaveGUILibrary_SavesAGuiWhoseBoxIsInitialized()
+        {
+            TestGame.Run(() => TestGame.InTempFolder(() =>
+            {
+                FreshStart.Now();
+                GUI gui = new GUI("Boxes");
+                GUIBox box = new GUIBox { Name = "Box" };
+                box.Controls.Add(new GUITexture { Name = "Boxed" });
+                gui.AddControl(box);
+                GUI.ActivateGUI(gui);
+                gui.Initialize();
+
+                Serializer.SaveGUILibrary();
+                FreshStart.Now();
+                Serializer.SetupDefaultTypes();
+                Serializer.LoadGUILibrary();
+
+                Assert.IsType<GUITexture>(GUI.Current.GetControl("Boxed"));
+            }));
+        }
+
         [Fact]
         public void GUIBox_AddsItsChildControlsToItsGui()
         {

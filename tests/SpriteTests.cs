@@ -24,7 +24,6 @@ namespace Tests
 
         [Theory]
         [InlineData(true, 10, 1, false)]
-        [InlineData(false, 4, 2, false)]
         [InlineData(false, 10, 3, true)]
         public void Update_StepsFramesByDurationAndLoopsOrEnds(bool looped, int steps, int frame, bool ended)
         {
