@@ -65,7 +65,7 @@ namespace Tests
             }));
         }
 
-        [Fact(Skip = "GUIControl.Parent is serialized: a GUIBox's initialized child points back at the box, a circular reference, so SaveGUILibrary writes nothing")]
+        [Fact]
         public void SaveGUILibrary_SavesAGuiWhoseBoxIsInitialized()
         {
             TestGame.Run(() => TestGame.InTempFolder(() =>

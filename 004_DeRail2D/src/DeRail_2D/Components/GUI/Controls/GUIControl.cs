@@ -36,6 +36,7 @@ namespace DeRail_2D.Components.GUI.Controls
 		/// <summary>
 		/// The parent of this GUIControl. If it is an FPU, the anchor should be the top left of the viewport, else the top left of the control.
 		/// </summary>
+		[XmlIgnore]
 		public GUIControl Parent;
 		/// <summary>
 		/// The sprite the control will use.
