@@ -50,7 +50,7 @@ namespace Tests
             Assert.Equal(animation.IdleFrame + 2, animation.CurrentFrame);
         }
 
-        [Fact(Skip = "Sprite.cs SpriteAnimation: IdleFrame is read back before NumFrames, so its setter resets it to 0")]
+        [Fact]
         public void SaveToFile_ThenLoadFromFile_GivesBackTheSpriteAndItsAnimations()
         {
             TestGame.Run(() =>

@@ -413,6 +413,19 @@ namespace Sprites
         /// </summary>
         private int numFrames = 1;
 
+        public int NumFrames
+        {
+            get
+            {
+                return numFrames;
+            }
+            set
+            {
+                numFrames = value;
+                RecalculateFrameInterval();
+            }
+        }
+
         /// <summary>
         /// The idle frame of this animation.
         /// </summary>
@@ -475,19 +488,6 @@ namespace Sprites
             Ended = false;
             CurrentFrame = 0;
             PassedTime = 0;
-        }
-
-        public int NumFrames
-        {
-            get
-            {
-                return numFrames;
-            }
-            set
-            {
-                numFrames = value;
-                RecalculateFrameInterval();
-            }
         }
 
         public float Duration
