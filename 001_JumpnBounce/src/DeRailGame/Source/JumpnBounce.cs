@@ -35,7 +35,7 @@ namespace JumpnBounce
         public float PauseTime = 0;
 
         public JumpnBounce()
-            : base(true, true)
+            : base(true, false)
         {
             SaveManager = new SaveManager();
             Components.Add(new InputHelper(this));

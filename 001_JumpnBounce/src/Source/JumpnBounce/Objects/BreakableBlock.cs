@@ -38,6 +38,10 @@ namespace JumpnBounce.Objects
             collisionTypes.Add(CollisionTypes.Deadly);
             collisionTypes.Add(CollisionTypes.Interactable);
             collisionTypes.Add(StaticCollisionTypes.CT_WORLD);
+            collisionTypes.Add(StaticCollisionTypes.CT_UP);
+            collisionTypes.Add(StaticCollisionTypes.CT_DOWN);
+            collisionTypes.Add(StaticCollisionTypes.CT_LEFT);
+            collisionTypes.Add(StaticCollisionTypes.CT_RIGHT);
         }
         int numupdates = 0;
         #region Handle Updating

@@ -142,7 +142,7 @@ namespace JumpnBounce.GameStates
             Time = -LevelSettings.StartDelay;
             if (DoneLoading)
             {
-                ObjectManager.ObjectTree = new OctTree(Map.GetEdges());
+                ObjectManager.ObjectTree = new OctTree(Map.GetEdges() + new Vector4(0, 16, 16, 0));
                 obj.JumpAbility = GlobalSettings.Instance.JumpAbility * 60;
                 obj.DoubleJumpAbility = GlobalSettings.Instance.DoubleJumpAbility * 60;
                 obj.SmashForce = GlobalSettings.Instance.SmashForce * 60;
@@ -196,7 +196,7 @@ namespace JumpnBounce.GameStates
                 bgSourceRect.Width = background.Width;
                 bgSourceRect.Height = background.Height;
             }
-                ObjectManager.ObjectTree = new OctTree(Map.GetEdges());
+                ObjectManager.ObjectTree = new OctTree(Map.GetEdges() + new Vector4(0, 16, 16, 0));
                 if (BreakablePS.GetSystem(20)==null)
                 {
                     Effect effect = null;
