@@ -1,7 +1,7 @@
 // Stand-in for Xbox LIVE (Microsoft.Xna.Framework.GamerServices), which MonoGame does not have.
 // Nobody is signed in on this machine, the title always runs as a trial (unpaid) and the
 // marketplace sells nothing. The keyboard input dialog takes the characters typed into the
-// game window: Enter finishes with the text, Escape cancels with null.
+// game window, shown in the window's title: Enter finishes with the text, Escape cancels with null.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -61,7 +61,10 @@ namespace Microsoft.Xna.Framework.GamerServices
             if (keyboardInput != null)
                 throw new InvalidOperationException("The keyboard input is already shown.");
             keyboardInput = new KeyboardInputResult(defaultText, callback, state);
+            keyboardInput.WindowTitle = Game.Window.Title;
+            keyboardInput.Prompt = title;
             Game.Window.TextInput += keyboardInput.OnTextInput;
+            keyboardInput.ShowText();
             return keyboardInput;
         }
 
@@ -73,6 +76,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         internal static void CloseKeyboardInput(KeyboardInputResult result)
         {
             Game.Window.TextInput -= result.OnTextInput;
+            Game.Window.Title = result.WindowTitle;
             keyboardInput = null;
             if (result.Callback != null)
                 result.Callback(result);
@@ -98,6 +102,8 @@ namespace Microsoft.Xna.Framework.GamerServices
     {
         public string Text;
         public AsyncCallback Callback;
+        public string WindowTitle;
+        public string Prompt;
 
         public KeyboardInputResult(string text, AsyncCallback callback, object state)
         {
@@ -128,6 +134,14 @@ namespace Microsoft.Xna.Framework.GamerServices
             }
             if (IsCompleted)
                 Guide.CloseKeyboardInput(this);
+            else
+                ShowText();
+        }
+
+        /// <summary>The dialog is the window's title: the prompt and the text typed so far.</summary>
+        public void ShowText()
+        {
+            Guide.Game.Window.Title = Prompt + ": " + Text + "_";
         }
 
         public object AsyncState { get; private set; }
