@@ -1,11 +1,18 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
-using DeRail_2D;
 using DeRail_2D.Components.GameStates;
+using DeRail_2D.Components.GUI;
+using DeRail_2D.Components.GUI.Controls;
+using JumpnBounce.GUI_Stuff;
+using JumpnBounce.SaveGame;
+using JumpnBounce.Statics;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 
 namespace Tests
 {
@@ -45,7 +52,7 @@ namespace Tests
                 {
                     instance = new TestGame();
                     instance.RunOneFrame();
-                    while (!GameState.Current.DoneLoading)
+                    while (!GameState.Current.DoneLoading || SaveManager.CurrentSave == null)
                         Frame();
                 }
                 catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
@@ -68,6 +75,82 @@ namespace Tests
         {
             RunQueuedGLActions();
             instance.RunOneFrame();
+        }
+
+        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+        private static readonly FieldInfo shouldExit = typeof(Microsoft.Xna.Framework.Game).GetField("_shouldExit", Private);
+
+        /// <summary>Whether Exit() was called since the last look; the request is dropped so the shared game goes on (call it before the next frame, whose Tick would exit: OnExiting stops the WorkManager).</summary>
+        public static bool TakeExitRequest()
+        {
+            object platform = typeof(Microsoft.Xna.Framework.Game).GetField("Platform", Private).GetValue(instance);
+            FieldInfo exiting = platform.GetType().GetField("_isExiting", Private);
+            bool requested = (bool)shouldExit.GetValue(instance) || (int)exiting.GetValue(platform) > 0;
+            shouldExit.SetValue(instance, false);
+            exiting.SetValue(platform, 0);
+            return requested;
+        }
+
+        /// <summary>Holds the keys down (or releases them) for the next frames.</summary>
+        public static void Hold(bool down, params Keys[] keys)
+        {
+            List<Keys> keysDown = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            foreach (Keys key in keys)
+            {
+                keysDown.Remove(key);
+                if (down)
+                    keysDown.Add(key);
+            }
+        }
+
+        /// <summary>Presses the keys for one frame and releases them: the frame after that sees the press.</summary>
+        public static void Press(params Keys[] keys)
+        {
+            Hold(true, keys);
+            Frame();
+            Hold(false, keys);
+            Frame();
+        }
+
+        /// <summary>Updates the current state by the given seconds in steps, as the game's update does.</summary>
+        public static void Step(float seconds, float step = 1 / 60f)
+        {
+            for (float t = 0; t < seconds && GameState.Current != null; t += step)
+                GameState.Current.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(step)));
+        }
+
+        /// <summary>Clicks a control of the current GUI: runs its OnClick as the button does.</summary>
+        public static void Click(string control)
+        {
+            GUIButton button = (GUIButton)GUI.Current.GetControl(control);
+            button.OnClick(button);
+        }
+
+        /// <summary>Loads GUI.xml again through GUIFactory.SetupGUIs (as the Intro did) if a test made the GUIs forget it.</summary>
+        public static void LoadGuis()
+        {
+            if (!GUI.GUIExists("MainMenu"))
+                GUIFactory.SetupGUIs();
+        }
+
+        /// <summary>A new start of the program (a first one: without save files): the saves, run, state and GUI in memory are forgotten, then SaveManager chooses the device and loads or creates the saves.</summary>
+        public static void Restart(bool keepSaveFiles = false)
+        {
+            foreach (string file in Directory.GetFiles(SaveFolder))
+                if (!keepSaveFiles)
+                    File.Delete(file);
+            GameState.Current?.Deactivate();
+            GUI.DeactivateCurrent();
+            LoadGuis();
+            SaveGame.Current = null;
+            HighScoreSave.Current = null;
+            PuzzleRun.Current = null;
+            SaveManager.CurrentSave = null;
+            SaveManager.CurrentHighScores = null;
+            GlobalSettings.LoadSettings();
+            SaveManager.Instance.Reset();
+            for (int i = 0; i < 10 && SaveManager.CurrentSave == null; i++)
+                Frame();
         }
 
         /// <summary>Runs body on the game's thread and rethrows what it throws.</summary>
