@@ -12,6 +12,7 @@ using JumpnBounce.GUI_Stuff;
 using JumpnBounce.SaveGame;
 using JumpnBounce.Statics;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 
 namespace Tests
@@ -119,6 +120,35 @@ namespace Tests
                 GameState.Current.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(step)));
         }
 
+        /// <summary>Runs frames until the current state has loaded (giving its loading worker time) and drawn once, then updates it past its loading screen's fade.</summary>
+        public static void Settle()
+        {
+            for (int i = 0; i < 5000 && !GameState.Current.DoneLoading; i++)
+            {
+                Frame();
+                Thread.Sleep(1);
+            }
+            Frame();
+            Step(1.5f);
+        }
+
+        /// <summary>Types into the game window as SDL's text input does ('\r' is Enter, '\u001b' Escape).</summary>
+        public static void Type(string text)
+        {
+            MethodInfo onTextInput = typeof(GameWindow).GetMethod("OnTextInput", Private);
+            foreach (char c in text)
+                onTextInput.Invoke(instance.Window, new object[] { new TextInputEventArgs(c, c == '\r' ? Keys.Enter : c == '\u001b' ? Keys.Escape : Keys.None) });
+        }
+
+        /// <summary>After a first start, clicks a main menu button that starts a level and lets the level load.</summary>
+        public static void Play(string button)
+        {
+            Restart();
+            GUI.ActivateGUI("MainMenu");
+            Click(button);
+            Settle();
+        }
+
         /// <summary>Clicks a control of the current GUI: runs its OnClick as the button does.</summary>
         public static void Click(string control)
         {
@@ -136,6 +166,9 @@ namespace Tests
         /// <summary>A new start of the program (a first one: without save files): the saves, run, state and GUI in memory are forgotten, then SaveManager chooses the device and loads or creates the saves.</summary>
         public static void Restart(bool keepSaveFiles = false)
         {
+            if (Guide.IsVisible)
+                try { Type("\u001b"); } catch (TargetInvocationException) { }
+            instance.GuideActions.Clear();
             foreach (string file in Directory.GetFiles(SaveFolder))
                 if (!keepSaveFiles)
                     File.Delete(file);
