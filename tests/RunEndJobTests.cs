@@ -20,8 +20,6 @@ namespace Tests
     /// <summary>End of a run (jobs 11-15): game over, the high-score name and table, the end cinematics, the Director's Cut, Continue.</summary>
     public class RunEndJobTests
     {
-        private static T Find<T>() { return GameState.Current.ObjectManager.Objects.OfType<T>().First(); }
-
         private static string Caption(string label) { return ((GUILabel)GUI.Current.GetControl(label)).Caption; }
 
         [Theory]
@@ -36,7 +34,7 @@ namespace Tests
                 PuzzleRun.Current.Lives = 0;
                 PuzzleRun.Current.TotalExtrasScore = score;
                 PuzzleRun.Current.CurrentExtrasScore = 0;
-                Find<PlayerObject>().Position = Find<Enemy>().Position;
+                TestGame.Touch(() => TestGame.Find<Enemy>().Position, () => PuzzleRun.Current.Lives < 0);
 
                 TestGame.Step(2);
                 TestGame.Frame();
@@ -119,14 +117,14 @@ namespace Tests
                 TestGame.Play(button);
                 GlobalSettings settings = GlobalSettings.Instance;
                 settings.CurrentLevel = (settings.IsDirectorsCut ? settings.DirectorsCut : settings.Levels).Count - 1;
-                Find<PlayerObject>().Position = Find<LevelEnd>().Position;
-
+                PlayerObject player = TestGame.Find<PlayerObject>();
+                TestGame.Touch(() => TestGame.Find<LevelEnd>().Position, () => player.HasHitEnd);
                 TestGame.Step(0.1f);
 
                 Assert.True(SaveGame.Current.DirectorsCutUnlocked);
                 Assert.Equal(cinematic, GameState.Current.Name);
                 TestGame.Settle();
-                Assert.Equal(2, GameState.Current.ObjectManager.Objects.OfType<CinematicObject>().Count());
+                Assert.Equal((2, false), (GameState.Current.ObjectManager.Objects.OfType<CinematicObject>().Count(), Guide.IsVisible));
                 TestGame.Press(Keys.Escape);
                 TestGame.Frame();
                 Assert.True(Guide.IsVisible);
@@ -177,7 +175,7 @@ namespace Tests
                 TestGame.Play("btnDirector");
 
                 Assert.Equal(("DirectorsCut1", true), (GameState.Current.Name, GlobalSettings.Instance.IsDirectorsCut));
-                Assert.Equal(100, Find<PlayerObject>().Sprite.SID);
+                Assert.Equal(100, TestGame.Find<PlayerObject>().Sprite.SID);
             });
         }
 

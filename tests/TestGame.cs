@@ -2,13 +2,16 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using DeRail_2D.Components.GameStates;
 using DeRail_2D.Components.GUI;
 using DeRail_2D.Components.GUI.Controls;
+using DeRailInput;
 using JumpnBounce.GUI_Stuff;
+using JumpnBounce.Objects;
 using JumpnBounce.SaveGame;
 using JumpnBounce.Statics;
 using Microsoft.Xna.Framework;
@@ -92,25 +95,25 @@ namespace Tests
             return requested;
         }
 
-        /// <summary>Holds the keys down (or releases them) for the next frames.</summary>
-        public static void Hold(bool down, params Keys[] keys)
+        /// <summary>Holds the key down (or releases it); InputHelper reads the keyboard at once, as at a frame's end.</summary>
+        public static void Hold(bool down, Keys key)
         {
             List<Keys> keysDown = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            foreach (Keys key in keys)
-            {
-                keysDown.Remove(key);
-                if (down)
-                    keysDown.Add(key);
-            }
+            keysDown.Remove(key);
+            if (down)
+                keysDown.Add(key);
+            InputHelper.Instance.Update(new GameTime());
         }
 
-        /// <summary>Presses the keys for one frame and releases them: the frame after that sees the press.</summary>
-        public static void Press(params Keys[] keys)
+        /// <summary>Presses the key for one frame (or, with a state update instead, one step of 1/60 s).</summary>
+        public static void Press(Keys key, bool step = false)
         {
-            Hold(true, keys);
-            Frame();
-            Hold(false, keys);
-            Frame();
+            Hold(true, key);
+            if (step)
+                Step(1 / 60f);
+            else
+                Frame();
+            Hold(false, key);
         }
 
         /// <summary>Updates the current state by the given seconds in steps, as the game's update does.</summary>
@@ -120,7 +123,7 @@ namespace Tests
                 GameState.Current.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(step)));
         }
 
-        /// <summary>Runs frames until the current state has loaded (giving its loading worker time) and drawn once, then updates it past its loading screen's fade.</summary>
+        /// <summary>Runs frames until the current state has loaded (giving its loading worker time) and drawn once, then updates it past its loading screen's fade and a level's start delay.</summary>
         public static void Settle()
         {
             for (int i = 0; i < 5000 && !GameState.Current.DoneLoading; i++)
@@ -129,7 +132,7 @@ namespace Tests
                 Thread.Sleep(1);
             }
             Frame();
-            Step(1.5f);
+            Step(3);
         }
 
         /// <summary>Types into the game window as SDL's text input does ('\r' is Enter, '\u001b' Escape).</summary>
@@ -140,13 +143,31 @@ namespace Tests
                 onTextInput.Invoke(instance.Window, new object[] { new TextInputEventArgs(c, c == '\r' ? Keys.Enter : c == '\u001b' ? Keys.Escape : Keys.None) });
         }
 
-        /// <summary>After a first start, clicks a main menu button that starts a level and lets the level load.</summary>
-        public static void Play(string button)
+        /// <summary>After a first start, clicks a main menu button that starts a level (Continue: the given level) and lets it load.</summary>
+        public static void Play(string button, int level = 0)
         {
             Restart();
+            GlobalSettings.Instance.CurrentLevel = level;
+            new PuzzleRun(true, false, false);
             GUI.ActivateGUI("MainMenu");
             Click(button);
             Settle();
+        }
+
+        /// <summary>Moves the player onto a place with its own TelePort and updates, again until done holds (moving things may be missed once).</summary>
+        public static void Touch(Func<Vector2> at, Func<bool> done)
+        {
+            for (int i = 0; i < 30 && !done(); i++)
+            {
+                Find<PlayerObject>().TelePort(at());
+                Step(2 / 60f);
+            }
+        }
+
+        /// <summary>The first object of the type in the current state.</summary>
+        public static T Find<T>()
+        {
+            return GameState.Current.ObjectManager.Objects.OfType<T>().First();
         }
 
         /// <summary>Clicks a control of the current GUI: runs its OnClick as the button does.</summary>
