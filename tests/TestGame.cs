@@ -32,7 +32,7 @@ namespace Tests
 
         public static TestGame Game { get { return game.Value; } }
 
-        /// <summary>The storage stand-in's container folder (under a temporary XDG_DATA_HOME).</summary>
+        /// <summary>The storage stand-in's container (under a temporary XDG_DATA_HOME).</summary>
         public static string SaveFolder;
         private static TestGame instance;
 
@@ -71,20 +71,19 @@ namespace Tests
             return instance;
         }
 
+        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance, Static = BindingFlags.NonPublic | BindingFlags.Static;
         private static readonly Action RunQueuedGLActions = (Action)Delegate.CreateDelegate(typeof(Action),
-            typeof(Microsoft.Xna.Framework.Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static));
+            typeof(Microsoft.Xna.Framework.Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", Static));
+        private static readonly FieldInfo shouldExit = typeof(Microsoft.Xna.Framework.Game).GetField("_shouldExit", Private);
 
-        /// <summary>One frame as the platform's run loop makes it: the GL work queued by loading threads, then a tick.</summary>
+        /// <summary>A frame as the platform's run loop makes it: the GL work queued by loading threads, then a tick.</summary>
         public static void Frame()
         {
             RunQueuedGLActions();
             instance.RunOneFrame();
         }
 
-        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-        private static readonly FieldInfo shouldExit = typeof(Microsoft.Xna.Framework.Game).GetField("_shouldExit", Private);
-
-        /// <summary>Whether Exit() was called since the last look; the request is dropped so the shared game goes on (call it before the next frame, whose Tick would exit: OnExiting stops the WorkManager).</summary>
+        /// <summary>Whether Exit() was called; drops the request, before a frame's Tick exits (OnExiting stops the WorkManager).</summary>
         public static bool TakeExitRequest()
         {
             object platform = typeof(Microsoft.Xna.Framework.Game).GetField("Platform", Private).GetValue(instance);
@@ -95,17 +94,17 @@ namespace Tests
             return requested;
         }
 
-        /// <summary>Holds the key down (or releases it); InputHelper reads the keyboard at once, as at a frame's end.</summary>
+        /// <summary>Holds a key down or releases it; InputHelper reads the keyboard at once, as at a frame's end.</summary>
         public static void Hold(bool down, Keys key)
         {
-            List<Keys> keysDown = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            keysDown.Remove(key);
+            List<Keys> keys = (List<Keys>)typeof(Keyboard).GetField("_keys", Static).GetValue(null);
+            keys.Remove(key);
             if (down)
-                keysDown.Add(key);
+                keys.Add(key);
             InputHelper.Instance.Update(new GameTime());
         }
 
-        /// <summary>Presses the key for one frame (or, with a state update instead, one step of 1/60 s).</summary>
+        /// <summary>Presses a key for a frame (or for a state update of 1/60 s).</summary>
         public static void Press(Keys key, bool step = false)
         {
             Hold(true, key);
@@ -116,14 +115,14 @@ namespace Tests
             Hold(false, key);
         }
 
-        /// <summary>Updates the current state by the given seconds in steps, as the game's update does.</summary>
+        /// <summary>Updates the current state as the game does, in steps.</summary>
         public static void Step(float seconds, float step = 1 / 60f)
         {
             for (float t = 0; t < seconds && GameState.Current != null; t += step)
                 GameState.Current.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(step)));
         }
 
-        /// <summary>Runs frames until the current state has loaded (giving its loading worker time) and drawn once, then updates it past its loading screen's fade and a level's start delay.</summary>
+        /// <summary>Frames until the current state has loaded (its worker needs time) and drawn, then updates past the loading fade and a level's start delay.</summary>
         public static void Settle()
         {
             for (int i = 0; i < 5000 && !GameState.Current.DoneLoading; i++)
@@ -135,15 +134,15 @@ namespace Tests
             Step(3);
         }
 
-        /// <summary>Types into the game window as SDL's text input does ('\r' is Enter, '\u001b' Escape).</summary>
+        /// <summary>Types into the game window as SDL's text input does ('\r' Enter, '\u001b' Escape).</summary>
         public static void Type(string text)
         {
-            MethodInfo onTextInput = typeof(GameWindow).GetMethod("OnTextInput", Private);
             foreach (char c in text)
-                onTextInput.Invoke(instance.Window, new object[] { new TextInputEventArgs(c, c == '\r' ? Keys.Enter : c == '\u001b' ? Keys.Escape : Keys.None) });
+                typeof(GameWindow).GetMethod("OnTextInput", Private).Invoke(instance.Window,
+                    new object[] { new TextInputEventArgs(c, c == '\r' ? Keys.Enter : c == '\u001b' ? Keys.Escape : Keys.None) });
         }
 
-        /// <summary>After a first start, clicks a main menu button that starts a level (Continue: the given level) and lets it load.</summary>
+        /// <summary>After a first start, a main menu button that starts a level (Continue: at level) and the level's loading.</summary>
         public static void Play(string button, int level = 0)
         {
             Restart();
@@ -154,23 +153,23 @@ namespace Tests
             Settle();
         }
 
-        /// <summary>Moves the player onto a place with its own TelePort and updates, again until done holds (moving things may be missed once).</summary>
-        public static void Touch(Func<Vector2> at, Func<bool> done)
+        /// <summary>Moves the player with its own TelePort and updates; again until done (a moving thing may be missed once).</summary>
+        public static PlayerObject Touch(Func<Vector2> at, Func<bool> done = null)
         {
-            for (int i = 0; i < 30 && !done(); i++)
+            PlayerObject player = Find<PlayerObject>();
+            for (int i = 0; i < 30 && (i == 0 || done != null && !done()); i++)
             {
-                Find<PlayerObject>().TelePort(at());
+                player.TelePort(at());
                 Step(2 / 60f);
             }
+            return player;
         }
 
-        /// <summary>The first object of the type in the current state.</summary>
-        public static T Find<T>()
-        {
-            return GameState.Current.ObjectManager.Objects.OfType<T>().First();
-        }
+        public static T Find<T>() => GameState.Current.ObjectManager.Objects.OfType<T>().First();
 
-        /// <summary>Clicks a control of the current GUI: runs its OnClick as the button does.</summary>
+        public static string Caption(string label) => ((GUILabel)GUI.Current.GetControl(label)).Caption;
+
+        /// <summary>Runs the OnClick of a button of the current GUI, as the button does.</summary>
         public static void Click(string control)
         {
             GUIButton button = (GUIButton)GUI.Current.GetControl(control);
@@ -184,7 +183,7 @@ namespace Tests
                 GUIFactory.SetupGUIs();
         }
 
-        /// <summary>A new start of the program (a first one: without save files): the saves, run, state and GUI in memory are forgotten, then SaveManager chooses the device and loads or creates the saves.</summary>
+        /// <summary>A new start of the program (without save files unless kept): state, GUI, run and saves are forgotten, then SaveManager loads or creates the saves.</summary>
         public static void Restart(bool keepSaveFiles = false)
         {
             if (Guide.IsVisible)
@@ -196,11 +195,7 @@ namespace Tests
             GameState.Current?.Deactivate();
             GUI.DeactivateCurrent();
             LoadGuis();
-            SaveGame.Current = null;
-            HighScoreSave.Current = null;
-            PuzzleRun.Current = null;
-            SaveManager.CurrentSave = null;
-            SaveManager.CurrentHighScores = null;
+            (SaveGame.Current, HighScoreSave.Current, PuzzleRun.Current, SaveManager.CurrentSave, SaveManager.CurrentHighScores) = (null, null, null, null, null);
             GlobalSettings.LoadSettings();
             SaveManager.Instance.Reset();
             for (int i = 0; i < 10 && SaveManager.CurrentSave == null; i++)
