@@ -202,6 +202,26 @@ namespace Tests
                 Frame();
         }
 
+        /// <summary>After a failed test: drops an exit request, the GUI and a draw cut short, lets a loading state finish (its worker waits on frames), restarts.</summary>
+        private static void Recover()
+        {
+            Action unstick = () =>
+            {
+                try { instance.SpriteBatch.End(); } catch (InvalidOperationException) { }
+                instance.GraphicsDevice.SetRenderTarget(null);
+            };
+            TakeExitRequest();
+            GUI.DeactivateCurrent();
+            unstick();
+            for (int i = 0; i < 3000 && GameState.Current?.DoneLoading == false; i++)
+            {
+                try { Frame(); } catch (Exception) { unstick(); }
+                Thread.Sleep(1);
+            }
+            try { Frame(); } catch (Exception) { unstick(); }
+            try { Restart(); } catch (Exception) { unstick(); }
+        }
+
         /// <summary>Runs body on the game's thread and rethrows what it throws.</summary>
         public static void Run(Action body)
         {
@@ -211,7 +231,11 @@ namespace Tests
             Work.Add(() =>
             {
                 try { body(); }
-                catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
+                catch (Exception e)
+                {
+                    error = ExceptionDispatchInfo.Capture(e);
+                    Recover();
+                }
                 done.Set();
             });
             done.Wait();
