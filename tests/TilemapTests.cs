@@ -74,7 +74,7 @@ namespace Tests
         [Theory]
         [InlineData(0, 0, 20, 37, 16, 32)]
         [InlineData(0, 0, -5, -20, -16, -32)]
-        [InlineData(0, 0, -16, -32, -16, -32, Skip = "Tilemap.setTile/setTiles: a negative position on a grid line snaps one cell too far ((int)(x / grid) - 1)")]
+        [InlineData(0, 0, -16, -32, -16, -32)]
         [InlineData(8, 8, 30, 30, 16, 16)]
         public void SetTile_PlacesTheTileInTheGridCellUnderThePosition(float mapX, float mapY, float x, float y, float cellX, float cellY)
         {

@@ -151,12 +151,12 @@ namespace Tilesets
             tileposition -= Position;
             
             if (tileposition.X < 0)
-                tileposition.X = ((int)(tileposition.X / TileLayers[layer].Grid.X) - 1) * (int)TileLayers[layer].Grid.X;
+                tileposition.X = ((int)Math.Floor(tileposition.X / TileLayers[layer].Grid.X)) * (int)TileLayers[layer].Grid.X;
             else
                 tileposition.X = ((int)(tileposition.X / TileLayers[layer].Grid.X)) * (int)TileLayers[layer].Grid.X;
 
             if (tileposition.Y < 0)
-                tileposition.Y = ((int)(tileposition.Y / TileLayers[layer].Grid.Y) - 1) * (int)TileLayers[layer].Grid.Y;
+                tileposition.Y = ((int)Math.Floor(tileposition.Y / TileLayers[layer].Grid.Y)) * (int)TileLayers[layer].Grid.Y;
             else
                 tileposition.Y = ((int)(tileposition.Y / TileLayers[layer].Grid.Y)) * (int)TileLayers[layer].Grid.Y;
 
@@ -170,12 +170,12 @@ namespace Tilesets
 
             placeposition -= Position;
             if (placeposition.X < 0)
-                placeposition.X = ((int)(placeposition.X / TileLayers[layer].Grid.X) - 1) * (int)TileLayers[layer].Grid.X;
+                placeposition.X = ((int)Math.Floor(placeposition.X / TileLayers[layer].Grid.X)) * (int)TileLayers[layer].Grid.X;
             else
                 placeposition.X = ((int)(placeposition.X / TileLayers[layer].Grid.X)) * (int)TileLayers[layer].Grid.X;
 
             if (placeposition.Y < 0)
-                placeposition.Y = ((int)(placeposition.Y / TileLayers[layer].Grid.Y) - 1) * (int)TileLayers[layer].Grid.Y;
+                placeposition.Y = ((int)Math.Floor(placeposition.Y / TileLayers[layer].Grid.Y)) * (int)TileLayers[layer].Grid.Y;
             else
                 placeposition.Y = ((int)(placeposition.Y / TileLayers[layer].Grid.Y)) * (int)TileLayers[layer].Grid.Y;
 
