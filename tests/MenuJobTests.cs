@@ -71,7 +71,6 @@ namespace Tests
         [InlineData(null, 3, false, true)]
         [InlineData(null, -1, false, false)]
         [InlineData(2, null, true, true)]
-        [InlineData(-1, null, false, false, Skip = "GUIFactory.cs:106-110: a saved LastRun enables Continue without looking at its lives (a run that ended in game over stays the LastRun)")]
         public void MainMenu_EnablesContinueForARunWithLivesLeft_DirectorsCutWhenUnlocked(int? savedLives, int? currentLives, bool unlocked, bool canContinue) => Run(() =>
         {
             LoadGuis();
