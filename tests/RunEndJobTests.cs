@@ -50,7 +50,7 @@ namespace Tests
         [InlineData("ABCDEFGHIJKL\r", "ABCDEFGHI")]
         [InlineData("\u2603\r", null)]
         [InlineData("Ann\u001b", null)]
-        public void HighScoreName_IsCleanedToTheFontAndCutTo9_ThenTheRunShowsInRed(string typed, string stored) => Run(() =>
+        public void HighScoreName_IsCleanedToTheFontAndCutTo9_ThenTheRunShowsInRedPastTheHeldEnter(string typed, string stored) => Run(() =>
         {
             Restart();
             PuzzleRun run = PuzzleRun.Current = new PuzzleRun(false, false, false) { TotalExtrasScore = 300 };
@@ -63,6 +63,10 @@ namespace Tests
                 Assert.True(Guide.IsVisible);
                 Type("Bob\r");
             }
+            Hold(true, Keys.Enter);
+            Frame();
+            Frame();
+            Hold(false, Keys.Enter);
             string name = stored ?? "Bob";
             Assert.Same(run, Assert.Single(HighScoreSave.Current.HighScores));
             Assert.Equal((name, "HighScores", name, Color.Red), (run.Gamertag, GameState.Current.Name, Caption("lblGamerTag1"), ((GUILabel)GUI.Current.GetControl("lblGamerTag1")).Color));

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 
 namespace DeRailInput
@@ -28,6 +29,7 @@ namespace DeRailInput
         private GamePadState[] previousPads = new GamePadState[4];
         private KeyboardState keyboard;
         private KeyboardState previousKeyboard;
+        private bool guideWasVisible;
         #endregion
 
         #region Constructor
@@ -48,6 +50,10 @@ namespace DeRailInput
                 pads[i] = GamePad.GetState((PlayerIndex)i);
             }
             keyboard = Keyboard.GetState();
+            // the press that closed the Guide (or began while it showed) is not a press for the game
+            if (guideWasVisible)
+                Refresh();
+            guideWasVisible = Guide.IsVisible;
             base.Update(gameTime);
         }
 
