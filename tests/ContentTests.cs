@@ -16,15 +16,19 @@ namespace Tests
         }
 
         [Fact]
-        public void ProcessRequirements_LoadsTheNamedTexturesAndUnloadsTheRest()
+        public void ProcessRequirements_LoadsTheTexturesRequiredByNameOrId_KeepsThemNextTime_AndUnloadsTheRest()
         {
             TestGame.Run(() =>
             {
                 DeRailContentManager.LoadDefinitions();
+                DeRailContentManager.AddDefinition(new DeRailTextureDefinition(12, "ById", "GUI/grey"));
                 new DeRailTexture("Stale", new Texture2D(TestGame.Game.GraphicsDevice, 1, 1));
+                List<ContentRequirement> level = new List<ContentRequirement> { Texture("grey"), new ContentRequirement(ContentRequirementType.Texture, 12) };
 
-                DeRailContentManager.ProcessRequirements(new List<ContentRequirement> { Texture("grey") });
+                DeRailContentManager.ProcessRequirements(level);
+                DeRailContentManager.ProcessRequirements(level);
                 Assert.NotNull(DeRailTexture.GetTexture2D("grey"));
+                Assert.True(DeRailTexture.TextureExists(12));
                 Assert.False(DeRailTexture.TextureExists("Stale"));
 
                 DeRailContentManager.ProcessRequirements(new List<ContentRequirement>());

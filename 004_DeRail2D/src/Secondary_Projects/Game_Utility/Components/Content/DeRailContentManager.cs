@@ -139,7 +139,7 @@ namespace DeRail_2D.Components.Content
             foreach( DeRailTexture texture in loadedTextures ) {
                 required = false;
                 foreach( ContentRequirement requirement in requirements ) {
-                    if( requirement.Type == ContentRequirementType.Texture && requirement.Name == texture.Name ) {
+                    if( requirement.Type == ContentRequirementType.Texture && ( requirement.ID > 0 ? requirement.ID == texture.TID : requirement.Name == texture.Name ) ) {
                         required = true;
                         break;
                     }
