@@ -66,14 +66,14 @@ namespace Tests
         }
 
         [Fact]
-        public void SaveGUILibrary_SavesAGuiWhoseBoxIsInitialized()
+        public void SaveGUILibrary_SavesAGuiWhoseBoxIsInitialized_ItsChildLoadsBackInsideTheBox()
         {
             TestGame.Run(() => TestGame.InTempFolder(() =>
             {
                 FreshStart.Now();
                 GUI gui = new GUI("Boxes");
-                GUIBox box = new GUIBox { Name = "Box" };
-                box.Controls.Add(new GUITexture { Name = "Boxed" });
+                GUIBox box = new GUIBox { Name = "Box", Position = new Vector2(40, 60) };
+                box.Controls.Add(new GUITexture { Name = "Boxed", Position = new Vector2(5, 6) });
                 gui.AddControl(box);
                 GUI.ActivateGUI(gui);
                 gui.Initialize();
@@ -83,7 +83,9 @@ namespace Tests
                 Serializer.SetupDefaultTypes();
                 Serializer.LoadGUILibrary();
 
-                Assert.IsType<GUITexture>(GUI.Current.GetControl("Boxed"));
+                GUI.Current.Initialize();
+                GUITexture boxed = Assert.IsType<GUITexture>(GUI.Current.GetControl("Boxed"));
+                Assert.Equal((GUI.Current.GetControl("Box"), new Vector2(45, 66)), (boxed.Parent, boxed.DrawPosition));
             }));
         }
 

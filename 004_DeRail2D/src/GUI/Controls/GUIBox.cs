@@ -28,7 +28,11 @@ namespace DeRail_2D.Components.GUI.Controls
             foreach ( GUIControl control in Controls )
             {
                 control.Parent = this;
-                GUI.AddControl( control );
+                // a GUI saved after it was shown holds its own copy of the child: that copy is the one it draws
+                if ( !GUI.AddControl( control ) )
+                {
+                    GUI.GetControl( control.Name ).Parent = this;
+                }
             }
         }
     }
