@@ -119,7 +119,7 @@ namespace DeRail_2D
                 }
                 else
                 {
-                    ParentNode.UpdateObjectPos(DeRailObject);
+                    (ParentNode ?? this).UpdateObjectPos(DeRailObject);
                 }
             }
             Objects.Clear();
