@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using DeRail_2D;
 using DeRail_2D.Components.Objects;
 using Microsoft.Xna.Framework;
@@ -28,6 +29,22 @@ namespace Tests
 
             Assert.Equal(8, root.SubNodes.Count);
             Assert.Contains(overEdge, root.SubNodes[0].Objects);
+        }
+
+        [Fact]
+        public void GetInRadius_WiderThanTheNode_ReturnsTheNodeAndItsNeighboursOnEverySide()
+        {
+            TreeNode root = new TreeNode(Vector2.Zero, new Vector2(512, 256), new Vector2(32, 32));
+            root.CreateSubs(new Vector2(32, 32));
+            TreeNode node = root.SubNodes[1];
+
+            List<TreeNode> near = node.GetInRadius(node.Center, node.Dimensions.X * 1.5f);
+
+            Assert.Equal(9, near.Count);
+            Assert.Contains(node, near);
+            Assert.Contains(root.SubNodes[0], near);
+            Assert.Contains(root.SubNodes[2], near);
+            Assert.Contains(root.SubNodes[6], near);
         }
     }
 }

@@ -277,9 +277,9 @@ namespace DeRail_2D
 
             Vector2 min = Center - Dimensions * relrad;
 
-            for (int i = 0; i < relrad; i++)
+            for (int i = 0; i <= relrad * 2; i++)
             {
-                for (int j = 0; j < relrad; j++)
+                for (int j = 0; j <= relrad * 2; j++)
                 {
                     nodes.Add(GetNode(min + new Vector2(j*Dimensions.X,i*Dimensions.Y)));
                 }
