@@ -158,7 +158,7 @@ namespace DeRail_2D
 			{
 				if (SubNodes.Count == 8)//there are subnodes
 				{
-                    update_it = 0;
+                    int update_it = 0;
 					while(update_it < SubNodes.Count)
 					{
                         SubNodes[update_it].UpdateObjectPos(obj, false);
