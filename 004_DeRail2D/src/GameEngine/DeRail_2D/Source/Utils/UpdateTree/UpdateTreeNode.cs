@@ -385,12 +385,14 @@ namespace DeRail_2D.Utils.UpdateTree {
 				}
 			}
 			else {
-				if (NodesForOID.ContainsKey(oid)) {
-					NodesForOID[oid] = node;
-					return;
-				}
-				else {
-					NodesForOID.Add(oid, node);
+				lock (NodesForOID) {
+					if (NodesForOID.ContainsKey(oid)) {
+						NodesForOID[oid] = node;
+						return;
+					}
+					else {
+						NodesForOID.Add(oid, node);
+					}
 				}
 			}
 		}
@@ -407,8 +409,10 @@ namespace DeRail_2D.Utils.UpdateTree {
 				}
 			}
 			else {
-				if (NodesForOID.ContainsKey(oid) && NodesForOID[oid] == node) {
-					NodesForOID.Remove(oid);
+				lock (NodesForOID) {
+					if (NodesForOID.ContainsKey(oid) && NodesForOID[oid] == node) {
+						NodesForOID.Remove(oid);
+					}
 				}
 			}
 		}
