@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using DeRail_2D.Components.GameStates;
 using DeRail_2D.Components.GUI;
@@ -11,6 +12,7 @@ using JumpnBounce.SaveGame;
 using JumpnBounce.Statics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using Tilesets;
 using Xunit;
 using static Tests.TestGame;
 
@@ -34,6 +36,20 @@ namespace Tests
             Assert.Equal(("HUD", "1", "5"), (GUI.Current.Name, Caption("lblLevel"), Caption("lblLives")));
             Assert.Matches(@"^00:0\d\.\d\d$", Caption("lblTime"));
             Assert.Matches(@"^\d{7}$", Caption("lblScore"));
+        });
+
+        [Fact]
+        public void ObjectExtractor_ReportsAnObjectLayerThatCannotBeExtractedOrSpawned() => Run(() =>
+        {
+            Tilemap map = new Tilemap(new Vector2(16, 16), new Rectangle(0, 0, 1280, 720));
+            map.AddLayer(new Tileset("WorldObjects", null));
+            map.setTile(0, 0, new Vector2(32, 32));
+            List<Tileset> tilesets = new List<Tileset>();
+            List<WOTileset> objectTilesets = new List<WOTileset> { new WOTileset { Name = null } };
+            List<WOTileLayer> layers = new List<WOTileLayer> { new WOTileLayer(TestGame.Game, map.GetLayer(0)) };
+
+            Assert.Throws<Exception>(() => ObjectExtractor.ExtractObjects(ref map, ref tilesets, ref objectTilesets));
+            Assert.Throws<Exception>(() => ObjectExtractor.SpawnObjects(ref objectTilesets, ref layers));
         });
 
         [Fact]

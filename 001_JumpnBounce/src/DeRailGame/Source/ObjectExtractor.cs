@@ -53,6 +53,7 @@ namespace JumpnBounce
             catch (Exception e)
             {
                 string s = e.Message;
+                throw new Exception("Could not extract the map's objects: " + s, e);
             }
             return WOTLs;
         }
@@ -69,6 +70,7 @@ namespace JumpnBounce
             catch (Exception e)
             {
                 string s = e.Message;
+                throw new Exception("Could not spawn the map's objects: " + s, e);
             }
         }
     }
