@@ -10,7 +10,6 @@ namespace DeRail_2D
 {
     public class TreeNode
     {
-        private int update_it = 0;
         private int remove_it = 0;
 		
 		public static int NextID = 0;
