@@ -1,57 +1,78 @@
-using System.Collections.Generic;
-
-using DeRail_2D.Components.Objects;
-using DeRail_2D.Components.Physics;
+using System;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 
+using DeRail_2D.Components.Objects;
+using DeRail_2D.Components.Physics;
+using DeRail_2D.Components.GameStates;
+
+using Sprites;
+
+using JumpnBounce.Interfaces;
+
 namespace JumpnBounce
 {
-    public class WOSerializable
+    public class WorldObject : AnimatedObject, IMakeEnemyTurn
     {
-        public WOType ObjectType;
-        public List<CollisionTypes> Collisions = new List<CollisionTypes>();
-        public List<PhysicsTypes> Physics = new List<PhysicsTypes>();
+        public WOType woType;
+        public int SpriteID = -1, ObjID = -1;
+        public string PlayCue;
+        public Cue Cue;
+        public SoundBank sounds;
         public float Value;
-        public Rectangle Bounds = new Rectangle(0, 0, 16, 16);
-        public int ID = -1;
-        public int ObjID = -1;
-        public float Interval = -1;
-        public int SpriteID = -1;
-        public string Animation = "";
-    }
+        bool active = true;
+        public new bool Enabled { get; set; }
+        int numupdates = 0;
 
-    public class WOTile
-    {
-        public Vector2 Position = Vector2.Zero;
-        public int ID = -1;
-
-        public WOTile()
+        public WorldObject(Vector2 position)
+            : base(position, null, "")
         {
+            Enabled = true;
+            Bounds = new Rectangle(-8, -16, 16, 16);
+            physicsTypes.Add(PhysicsTypes.PT_GRAVITY);
+            collisionTypes.Add(StaticCollisionTypes.CT_DOWN);
+            collisionTypes.Add(StaticCollisionTypes.CT_WORLD);
         }
 
-        public WOTile(Vector2 Position, int ID)
+        public WorldObject(Sprite sprite, string animation, Vector2 aPosition)
+            : base(aPosition, sprite, animation)
         {
-            this.Position = Position;
-            this.ID = ID;
+            Enabled = true;
+            Bounds = new Rectangle(-8, -16, 16, 16);
+            physicsTypes.Add(PhysicsTypes.PT_GRAVITY);
+            collisionTypes.Add(StaticCollisionTypes.CT_DOWN);
+            collisionTypes.Add(StaticCollisionTypes.CT_WORLD);
         }
-    }
 
-    public class WOTileset
-    {
-        public List<WOSerializable> Objects = new List<WOSerializable>();
-        public string Name = "WorldObjects";
-
-        public WOTileset()
+        public override void Register(ObjectManager objectmanager)
         {
-            WOSerializable wos = new WOSerializable();
-            wos.Physics.Add(PhysicsTypes.PT_GRAVITY);
-            wos.Collisions.Add(StaticCollisionTypes.CT_WORLD);
-            wos.Collisions.Add(StaticCollisionTypes.CT_DOWN);
-            wos.ObjectType = WOType.WO_BLOCK;
-            Objects.Add(wos);
-            wos.ID = 0;
+            base.Register(objectmanager);
+            GameState.Current.GetUpdateManager("BasicUpdateManager").Subscribe(this);
+            if (Sprite != null)
+                GameState.Current.GetDrawManager("BasicDrawManager").Subscribe(this);
+            UpdateNode();
+        }
+
+        public override void UpdateLogic(GameTime gameTime)
+        {
+            if (ContainsPhysicsType(PhysicsTypes.PT_GRAVITY))
+            {
+                if (numupdates < 2)
+                {
+                    numupdates++;
+                    UpdateNode();
+                }
+                return;
+            }
+            base.Update(gameTime);
+        }
+
+        public override void OnCollide(DeRailObject obj, Vector2 me_v1, Vector2 me_v2, Vector2 other_v1, Vector2 other_v2)
+        {
+            if (woType == WOType.WO_BLOCK)
+                return;
+            base.OnCollide(obj, me_v1, me_v2, other_v1, other_v2);
         }
     }
 }
