@@ -29,17 +29,15 @@ namespace DeRail_2D.Components.Physics
         }
         public static float AirTemp(Vector3 position)
         {
-            float temp = 288.15f;
+            float temp = sealevelTemperature;
             temp += temperatureLapseRate * position.Y;
             return temp;
         }
         public static float AirPressure(Vector3 position)
         {
-            float press;
-            press = sealevelAirPressure * (float)Math.Pow(
+            return sealevelAirPressure * (float)Math.Pow(
                 (1 + (temperatureLapseRate * position.Y) / sealevelTemperature),
                 ( gravity * molarMassOfDryAir) / ( -universalGasConstant * temperatureLapseRate) );
-            return press;
 
         }
         public static float AirDensity(Vector3 position)
@@ -51,27 +49,19 @@ namespace DeRail_2D.Components.Physics
         }
         public static Vector3 CalcAcceleration(Vector3 forces, float mass)
         {
-            Vector3 accel = Vector3.Zero;
-            accel = forces / mass;
-            return accel;
+            return forces / mass;
         }
         public static Vector2 CalcAcceleration(Vector2 forces, float mass)
         {
-            Vector2 accel = Vector2.Zero;
-            accel = forces / mass;
-            return accel;
+            return forces / mass;
         }
         public static Vector2 CalcVelocity(Vector2 velocity, Vector2 acceleration)
         {
-            Vector2 newvel = Vector2.Zero;
-            newvel = velocity + acceleration; 
-            return newvel;
+            return velocity + acceleration; 
         }
         public static Vector3 CalcVelocity(Vector3 velocity, Vector3 acceleration, float mass, float t)
         {
-            Vector3 newvel = Vector3.Zero;
-            newvel = velocity + acceleration*t;
-            return newvel;
+            return velocity + acceleration*t;
         }
         #endregion
     }
