@@ -39,10 +39,10 @@ namespace DeRail_2D.Components.Objects.Particles
             Vector2 wds;
             float wvdx;
             float wvdy;
-            int offsetType;
-            WorldsTexture[0] = ParticleFactory.CreateStorageTexture(gd, SurfaceFormat.Vector2, num, 16, 2, out offsetType, out ws, out wds, out wvdx);
-            WorldsTexture[1] = ParticleFactory.CreateStorageTexture(gd, SurfaceFormat.Vector2, num, 16, 2, out offsetType, out ws, out wds, out wvdx);
-            WorldsData = new Vector2[offsetType];
+            int worldsSize;
+            WorldsTexture[0] = ParticleFactory.CreateStorageTexture(gd, SurfaceFormat.Vector2, num, 16, 2, out worldsSize, out ws, out wds, out wvdx);
+            WorldsTexture[1] = ParticleFactory.CreateStorageTexture(gd, SurfaceFormat.Vector2, num, 16, 2, out worldsSize, out ws, out wds, out wvdx);
+            WorldsData = new Vector2[worldsSize];
             int aoft;
             Vector2 aas;
             Vector2 aads;
@@ -119,7 +119,7 @@ namespace DeRail_2D.Components.Objects.Particles
                 {
                     batchNum++;
                     aliveCount++;
-                    if (batchNum == 16384)
+                    if (batchNum == ParticleFactory.BatchSize)
                     {
                         DrawCurrentBatch(batchNum);
                         batchNum = 0;
@@ -138,7 +138,7 @@ namespace DeRail_2D.Components.Objects.Particles
 
         protected virtual void DrawCurrentBatch(int num)
         {
-            if ((num < 1) || (num > 16384))
+            if ((num < 1) || (num > ParticleFactory.BatchSize))
                 return;
 
             // Each particle's world matrix (rows of Vector2 pairs, y up) drawn with the SpriteBatch
