@@ -24,7 +24,7 @@ namespace DeRail_2D.Components.Update
 		public QuadTreeUpdateManager(DeRailGame game, string name)
 			: base(game, name)
 		{
-			SceneTree = new UpdateTree(10f, 1);
+			SceneTree = new UpdateTree(10f, UpdateTreeMode.UpdateTimeMode);
 		}
 
 		public QuadTreeUpdateManager(DeRailGame game)
