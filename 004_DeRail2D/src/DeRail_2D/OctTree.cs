@@ -33,10 +33,10 @@ namespace DeRail_2D
         public OctTree(Vector4 edges)
         {
             Edges = edges;
-            Vector2 midpoint = new Vector2(edges.W, edges.X);
-            Vector2 size = new Vector2(edges.Y, edges.Z);
+            Vector2 min = new Vector2(edges.W, edges.X);
+            Vector2 max = new Vector2(edges.Y, edges.Z);
             MinimumNodeSize = new Vector2(32, 32);
-            Root = new TreeNode(midpoint, size, MinimumNodeSize);
+            Root = new TreeNode(min, max, MinimumNodeSize);
             Root.CreateSubs(MinimumNodeSize);
         }
 
@@ -55,27 +55,27 @@ namespace DeRail_2D
             Root.Flush();
         }
 
-        public void CollisionCheck(DeRailObject DeRailObject, ref Vector2 newPos, ref Vector2 velocity, ref Rectangle currBounds, ref Rectangle newBounds)
+        public void CollisionCheck(DeRailObject gameObject, ref Vector2 newPos, ref Vector2 velocity, ref Rectangle currBounds, ref Rectangle newBounds)
         {
             // World objects never collide with other world objects...
-            if (DeRailObject.ContainsCollisionType(Components.Physics.StaticCollisionTypes.CT_WORLD))
+            if (gameObject.ContainsCollisionType(Components.Physics.StaticCollisionTypes.CT_WORLD))
                 return;
 
             // Make sure, we have a node...
-            if (DeRailObject.Node == null)
-                Root.UpdateObjectPos(DeRailObject);
+            if (gameObject.Node == null)
+                Root.UpdateObjectPos(gameObject);
             // Give up, if still no node exists.
-            if (DeRailObject.Node == null)
+            if (gameObject.Node == null)
                 return;
 
             collisionchecknodes.Clear();
 
-            DeRailObject.Node.GetIntersecting(ref newBounds, ref currBounds, ref collisionchecknodes, true);
+            gameObject.Node.GetIntersecting(ref newBounds, ref currBounds, ref collisionchecknodes, true);
 
             collidedwith.Clear();
 
             foreach (TreeNode node in collisionchecknodes)
-                node.CollisionCheck(DeRailObject, ref newPos, ref velocity, currBounds, ref newBounds, ref collidedwith);
+                node.CollisionCheck(gameObject, ref newPos, ref velocity, currBounds, ref newBounds, ref collidedwith);
         }
     }
 }

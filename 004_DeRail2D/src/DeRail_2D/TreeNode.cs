@@ -106,19 +106,19 @@ namespace DeRail_2D
         {
             if (SubNodes.Count == 0) return;
 
-            foreach (DeRailObject DeRailObject in Objects)
+            foreach (DeRailObject gameObject in Objects)
             {
-                if (ContainsPosition(DeRailObject.Position))
+                if (ContainsPosition(gameObject.Position))
                 {
                     foreach (TreeNode node in SubNodes)
                     {
-                        UpdateObjectPos(DeRailObject);
+                        UpdateObjectPos(gameObject);
                         break;
                     }
                 }
                 else
                 {
-                    (ParentNode ?? this).UpdateObjectPos(DeRailObject);
+                    (ParentNode ?? this).UpdateObjectPos(gameObject);
                 }
             }
             Objects.Clear();
@@ -287,14 +287,14 @@ namespace DeRail_2D
             return nodes;
         }
 
-		public void CollisionCheck(DeRailObject DeRailObject, ref Vector2 newPos, ref Vector2 velocity, Rectangle currBounds, ref Rectangle newBounds, ref List<DeRailObject> collidedwith)
+		public void CollisionCheck(DeRailObject gameObject, ref Vector2 newPos, ref Vector2 velocity, Rectangle currBounds, ref Rectangle newBounds, ref List<DeRailObject> collidedwith)
 		{
-            if (DeRailObject.ContainsCollisionType(StaticCollisionTypes.CT_WORLD)) return;
+            if (gameObject.ContainsCollisionType(StaticCollisionTypes.CT_WORLD)) return;
 
             Rectangle checkobjbounds;
 			foreach (DeRailObject obj in Objects)
 			{
-				if (obj != DeRailObject)
+				if (obj != gameObject)
                     if (!collidedwith.Contains(obj))
 				{
                     checkobjbounds = obj.CalcBounds(obj.Position);
@@ -303,7 +303,7 @@ namespace DeRail_2D
 					{
                         collidedwith.Add(obj);
 
-						DeRailObject.Collide(obj, ref newPos, ref velocity, currBounds, ref newBounds, checkobjbounds);
+						gameObject.Collide(obj, ref newPos, ref velocity, currBounds, ref newBounds, checkobjbounds);
 					}
 				}
 			}
