@@ -150,9 +150,8 @@ namespace Tilesets
             edges.Y = float.MinValue;
             edges.Z = float.MinValue;
 
-            foreach (Tile ta in Tiles)
+            foreach (Tile t in Tiles)
             {
-                Tile t = (Tile)ta;
                 if (t.Position.X < edges.W)
                     edges.W = t.Position.X;
                 if (t.Position.X > edges.Y)

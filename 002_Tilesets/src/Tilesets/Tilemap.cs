@@ -89,18 +89,18 @@ namespace Tilesets
             edges.Y = float.MinValue;
             edges.Z = float.MinValue;
 
-            Vector4 tmp;
+            Vector4 layeredges;
             foreach (TileLayer tl in TileLayers)
             {
-                tmp = tl.GetEdges();
-                if (tmp.W < edges.W)
-                    edges.W = tmp.W;
-                if (tmp.X < edges.X)
-                    edges.X = tmp.X;
-                if (tmp.Y > edges.Y)
-                    edges.Y = tmp.Y;
-                if (tmp.Z > edges.Z)
-                    edges.Z = tmp.Z;
+                layeredges = tl.GetEdges();
+                if (layeredges.W < edges.W)
+                    edges.W = layeredges.W;
+                if (layeredges.X < edges.X)
+                    edges.X = layeredges.X;
+                if (layeredges.Y > edges.Y)
+                    edges.Y = layeredges.Y;
+                if (layeredges.Z > edges.Z)
+                    edges.Z = layeredges.Z;
             }
 
             return edges;
@@ -180,15 +180,15 @@ namespace Tilesets
                 placeposition.Y = ((int)(placeposition.Y / TileLayers[layer].Grid.Y)) * (int)TileLayers[layer].Grid.Y;
 
             Vector2 dim = tileset.Dimensions;
-            int tilex = (int)(tiles[0] / dim.X);
-            int tiley = (int)(tiles[0] - tilex * dim.X);
+            int tiley = (int)(tiles[0] / dim.X);
+            int tilex = (int)(tiles[0] - tiley * dim.X);
             foreach (int tile in tiles)
             {
-                int x = (int)(tile / dim.X);
-                int y = (int)(tile - x * dim.X);
-                y -= tiley;
+                int y = (int)(tile / dim.X);
+                int x = (int)(tile - y * dim.X);
                 x -= tilex;
-                Vector2 pos = new Vector2(y * tileset.TileSize.X, x * tileset.TileSize.Y);
+                y -= tiley;
+                Vector2 pos = new Vector2(x * tileset.TileSize.X, y * tileset.TileSize.Y);
                 Vector2 actualpos = placeposition + pos;
                 TileLayers[layer].SetTile(tile, actualpos);
             }
