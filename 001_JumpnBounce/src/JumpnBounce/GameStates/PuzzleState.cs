@@ -143,16 +143,16 @@ namespace JumpnBounce.GameStates
             if (DoneLoading)
             {
                 ObjectManager.ObjectTree = new OctTree(Map.GetEdges() + new Vector4(0, 16, 16, 0));
-                obj.JumpAbility = GlobalSettings.Instance.JumpAbility * 60;
-                obj.DoubleJumpAbility = GlobalSettings.Instance.DoubleJumpAbility * 60;
-                obj.SmashForce = GlobalSettings.Instance.SmashForce * 60;
-                obj.Speed = GlobalSettings.Instance.Speed * 60;
-                obj.Position = LevelSettings.StartPosition;
-                obj.DisableInput = true;
-                obj.HasHitEnd = false;
-                ObjectManager.RegisterObject(obj);
-                GetDrawManager("PlayerLayer").Subscribe(obj);
-                GetUpdateManager("BasicUpdateManager").Subscribe(obj);
+                player.JumpAbility = GlobalSettings.Instance.JumpAbility * 60;
+                player.DoubleJumpAbility = GlobalSettings.Instance.DoubleJumpAbility * 60;
+                player.SmashForce = GlobalSettings.Instance.SmashForce * 60;
+                player.Speed = GlobalSettings.Instance.Speed * 60;
+                player.Position = LevelSettings.StartPosition;
+                player.DisableInput = true;
+                player.HasHitEnd = false;
+                ObjectManager.RegisterObject(player);
+                GetDrawManager("PlayerLayer").Subscribe(player);
+                GetUpdateManager("BasicUpdateManager").Subscribe(player);
                 Game.ViewPort.Position = LevelSettings.ViewportStart;
                 ObjectExtractor.SpawnObjects(ref WOTs, ref WOTLs);
             }
@@ -265,23 +265,23 @@ namespace JumpnBounce.GameStates
                     }
                 }
                 ObjectExtractor.ExtractObjects(ref Map, ref Tilesets, ref WOTs);
-                obj = new PlayerObject(LevelSettings.StartPosition, Game.SpriteManager.GetSprite(PuzzleRun.Current.DirectorsCut ? 100 : 1), "Right");
-                obj.JumpAbility = GlobalSettings.Instance.JumpAbility * 60;
-                obj.DoubleJumpAbility = GlobalSettings.Instance.DoubleJumpAbility * 60;
-                obj.SmashForce = GlobalSettings.Instance.SmashForce * 60;
-                obj.Speed = GlobalSettings.Instance.Speed * 60;
-                obj.DisableInput = true;
-                obj.HasHitEnd = false;
-                obj.TelePort(LevelSettings.StartPosition);
-                ObjectManager.RegisterObject(obj);
-                GetDrawManager("PlayerLayer").Subscribe(obj);
-                GetUpdateManager("BasicUpdateManager").Subscribe(obj);
+                player = new PlayerObject(LevelSettings.StartPosition, Game.SpriteManager.GetSprite(PuzzleRun.Current.DirectorsCut ? 100 : 1), "Right");
+                player.JumpAbility = GlobalSettings.Instance.JumpAbility * 60;
+                player.DoubleJumpAbility = GlobalSettings.Instance.DoubleJumpAbility * 60;
+                player.SmashForce = GlobalSettings.Instance.SmashForce * 60;
+                player.Speed = GlobalSettings.Instance.Speed * 60;
+                player.DisableInput = true;
+                player.HasHitEnd = false;
+                player.TelePort(LevelSettings.StartPosition);
+                ObjectManager.RegisterObject(player);
+                GetDrawManager("PlayerLayer").Subscribe(player);
+                GetUpdateManager("BasicUpdateManager").Subscribe(player);
                 SplatSprite = Game.SpriteManager.GetSprite(101);
                 Game.ViewPort.Position = LevelSettings.ViewportStart;
             GC.Collect();
             base.DoLoad();
         }
-        PlayerObject obj;
+        PlayerObject player;
         
         protected override void PreDrawLogic(GameTime gameTime)
         {
@@ -345,10 +345,10 @@ namespace JumpnBounce.GameStates
                 SpriteBatch.Begin(
                     SpriteSortMode.Immediate,
                     BlendState.NonPremultiplied);
-                Rectangle Position = new Rectangle((int)(Game.ViewPort.Position.X), (int)(Game.ViewPort.Position.Y), Game.ViewPort.View.Width, Game.ViewPort.View.Height);
+                Rectangle view = new Rectangle((int)(Game.ViewPort.Position.X), (int)(Game.ViewPort.Position.Y), Game.ViewPort.View.Width, Game.ViewPort.View.Height);
                 for (int i = 0; i < MapParts.Count; i++)
                 {
-                    MapParts[i].Draw(SpriteBatch, ref Position);
+                    MapParts[i].Draw(SpriteBatch, ref view);
                 }
                 SpriteBatch.End();
 
@@ -412,7 +412,7 @@ namespace JumpnBounce.GameStates
                     Vector4 Edges = Map.GetEdges();
                     Vector2 mapBegin = new Vector2(Edges.W, Edges.X);
                     Vector2 mapEnd = new Vector2(Edges.Y + 16, Edges.Z + 16);
-                    Vector2 temp = Game.ViewPort.Position;
+                    Vector2 savedViewPosition = Game.ViewPort.Position;
                     Game.ViewPort.Position = mapBegin;
                     Color[] data = new Color[width * height];
                     Map.View = new Rectangle(0, 0, width, height);
@@ -435,7 +435,7 @@ namespace JumpnBounce.GameStates
                          Game.ViewPort.Position.Y += height;
                     }
                     Map = null;
-                    Game.ViewPort.Position = temp;
+                    Game.ViewPort.Position = savedViewPosition;
                 }
             }
             base.LoadingDraw(gameTime);
@@ -454,17 +454,17 @@ namespace JumpnBounce.GameStates
         {
             if((LevelSettings.ViewportMaximum - LevelSettings.ViewportMinimum).LengthSquared() > 0)
             {
-                if (Game.ViewPort.Position.X > obj.Position.X - LevelSettings.ViewportPadding.X)
+                if (Game.ViewPort.Position.X > player.Position.X - LevelSettings.ViewportPadding.X)
                 {
-                    Game.ViewPort.Position.X = obj.Position.X - LevelSettings.ViewportPadding.X;
-                } else if(Game.ViewPort.Position.X + Game.ViewPort.View.Width < obj.Position.X + LevelSettings.ViewportPadding.X) {
-                    Game.ViewPort.Position.X = obj.Position.X + LevelSettings.ViewportPadding.X - Game.ViewPort.View.Width;
+                    Game.ViewPort.Position.X = player.Position.X - LevelSettings.ViewportPadding.X;
+                } else if(Game.ViewPort.Position.X + Game.ViewPort.View.Width < player.Position.X + LevelSettings.ViewportPadding.X) {
+                    Game.ViewPort.Position.X = player.Position.X + LevelSettings.ViewportPadding.X - Game.ViewPort.View.Width;
                 }
-                if (Game.ViewPort.Position.Y > obj.Position.Y - LevelSettings.ViewportPadding.Y)
+                if (Game.ViewPort.Position.Y > player.Position.Y - LevelSettings.ViewportPadding.Y)
                 {
-                    Game.ViewPort.Position.Y = obj.Position.Y - LevelSettings.ViewportPadding.Y;
-                } else if(Game.ViewPort.Position.Y + Game.ViewPort.View.Height < obj.Position.Y + LevelSettings.ViewportPadding.Y) {
-                    Game.ViewPort.Position.Y = obj.Position.Y + LevelSettings.ViewportPadding.Y - Game.ViewPort.View.Height;
+                    Game.ViewPort.Position.Y = player.Position.Y - LevelSettings.ViewportPadding.Y;
+                } else if(Game.ViewPort.Position.Y + Game.ViewPort.View.Height < player.Position.Y + LevelSettings.ViewportPadding.Y) {
+                    Game.ViewPort.Position.Y = player.Position.Y + LevelSettings.ViewportPadding.Y - Game.ViewPort.View.Height;
                 }
                 if (Game.ViewPort.Position.X > LevelSettings.ViewportMaximum.X)
                 {
@@ -486,13 +486,12 @@ namespace JumpnBounce.GameStates
             Time += (float)gameTime.ElapsedGameTime.TotalSeconds;
             if(Time < 0)
             {
-                float neg = -Time;
-                alpha = 1.0f - (neg / LevelSettings.StartDelay);
+                alpha = 1.0f - (-Time / LevelSettings.StartDelay);
                
             }
-            if (Time >= 0 && obj.DisableInput)
+            if (Time >= 0 && player.DisableInput)
             {
-                obj.DisableInput = false;
+                player.DisableInput = false;
                 alpha = 1.0f;
             }
 
