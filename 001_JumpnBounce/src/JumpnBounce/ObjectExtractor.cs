@@ -52,8 +52,7 @@ namespace JumpnBounce
             }
             catch (Exception e)
             {
-                string s = e.Message;
-                throw new Exception("Could not extract the map's objects: " + s, e);
+                throw new Exception("Could not extract the map's objects: " + e.Message, e);
             }
             return WOTLs;
         }
@@ -69,8 +68,7 @@ namespace JumpnBounce
             }
             catch (Exception e)
             {
-                string s = e.Message;
-                throw new Exception("Could not spawn the map's objects: " + s, e);
+                throw new Exception("Could not spawn the map's objects: " + e.Message, e);
             }
         }
     }

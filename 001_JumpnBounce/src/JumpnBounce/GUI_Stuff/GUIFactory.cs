@@ -468,11 +468,11 @@ namespace JumpnBounce.GUI_Stuff
         #region Highscores
 
 
-        public static void StartHighscoreTable(object o)
+        public static void StartHighscoreTable(object owner)
         {
             if (PuzzleRun.Current.IsHighScore)
             {
-                SoundManager.PlayIfNotPlaying("Complete_1", o,false,false,false);
+                SoundManager.PlayIfNotPlaying("Complete_1", owner,false,false,false);
                 DeRailGame.Instance.GuideActions.Enqueue(HighScoreStartAsk);
             }
             else
