@@ -90,6 +90,17 @@ namespace Tests
         }
 
         [Fact]
+        [Fact]
+        public void SetupGUIs_RegistersEachFontUnderItsOwnName()
+        {
+            TestGame.Run(() =>
+            {
+                TestGame.LoadGuis();
+                Assert.NotNull(FontProvider.Get("Pixels_25"));
+                Assert.Equal(("Pixels_25", "Pixels_26"), (FontProvider.GetName(FontProvider.Get("Pixels_25")), FontProvider.GetName(FontProvider.Get("Pixels_26"))));
+            });
+        }
+
         public void GUIBox_AddsItsChildControlsToItsGui()
         {
             TestGame.Run(() =>

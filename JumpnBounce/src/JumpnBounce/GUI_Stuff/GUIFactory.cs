@@ -29,7 +29,7 @@ namespace JumpnBounce.GUI_Stuff
             Content.FontProvider.Add("Pixels_18", DeRailGame.Instance.Content.Load<SpriteFont>("Fonts//Pixels_18"));
             Content.FontProvider.Add("Pixels_20", DeRailGame.Instance.Content.Load<SpriteFont>("Fonts//Pixels_20"));
             Content.FontProvider.Add("Pixels_22", DeRailGame.Instance.Content.Load<SpriteFont>("Fonts//Pixels_22"));
-            Content.FontProvider.Add("Pixels_26", DeRailGame.Instance.Content.Load<SpriteFont>("Fonts//Pixels_25"));
+            Content.FontProvider.Add("Pixels_25", DeRailGame.Instance.Content.Load<SpriteFont>("Fonts//Pixels_25"));
             Content.FontProvider.Add("Pixels_26", DeRailGame.Instance.Content.Load<SpriteFont>("Fonts//Pixels_26"));
             Content.FontProvider.Add("Pixels_28", DeRailGame.Instance.Content.Load<SpriteFont>("Fonts//Pixels_28"));
             Content.FontProvider.Add("Pixels_30", DeRailGame.Instance.Content.Load<SpriteFont>("Fonts//Pixels_30"));
