@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using DeRail_2D.Components.GameStates;
 using DeRail_2D.Components.GUI;
 using DeRail_2D.Components.Sound;
@@ -26,12 +27,18 @@ namespace Tests
         {
             LoadGuis();
             MainMenu.SelectedController = false;
+            FieldInfo target = typeof(Intro).GetField("RenderTarget", BindingFlags.NonPublic | BindingFlags.Static);
+            object shown = target.GetValue(null);
+            GameState.Current?.Deactivate();
             GameState.Activate("Intro");
             GameState intro = GameState.Current;
+            Assert.Same(shown, target.GetValue(null));
             float seconds = 0;
             for (; seconds < 12 && !SoundManager.IsPlaying("Warning_1", intro, true); seconds += 0.5f)
                 Step(0.5f, 0.5f);
             Assert.InRange(seconds, 7, 9);
+            Step(0.25f, 0.25f);
+            Assert.InRange((float)typeof(Intro).GetField("WarningAlpha", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(intro), 0.1f, 0.9f);
             Assert.Same(intro, GameState.Current);
             Press(Keys.Enter);
             Assert.Equal(("MainMenu", "Start"), (GameState.Current.Name, GUI.Current.Name));

@@ -32,7 +32,7 @@ namespace JumpnBounce.GameStates
             // Hierna Gaat ie fade outen
         float LogoFadeOutTrigger = 6f;
         float LogoFadeOutTime = 1f;             //(Dus 6 + 1 = 7 -> Nu gaan we over naar warning)
-        float WarningFadeInTrigger = 6f;
+        float WarningFadeInTrigger = 7f;
         float WarningFadeOutTrigger = 17.26f;   // Dus in het hele gebeuren, op 17.26 van Fading out
         float WarningFadeOutTime = 1f;
 
@@ -63,7 +63,10 @@ namespace JumpnBounce.GameStates
         {
             font = Game.Content.Load<SpriteFont>("Fonts\\Pixels_34");
 
-            RenderTarget = new RenderTarget2D(Game.GraphicsDevice, 1280, 720, false, SurfaceFormat.Color, DepthFormat.None);
+            if (RenderTarget == null)
+            {
+                RenderTarget = new RenderTarget2D(Game.GraphicsDevice, 1280, 720, false, SurfaceFormat.Color, DepthFormat.None);
+            }
             base.PreLoad();
         }
 
