@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using DeRail_2D.Components.GameStates;
 using DeRail_2D.Components.GUI;
@@ -21,6 +22,13 @@ namespace Tests
     /// <summary>End of a run (jobs 11-15): game over, the high-score name and table, the end cinematics, the Director's Cut, Continue.</summary>
     public class RunEndJobTests
     {
+        private class LoadedCinematic : Cinematic
+        {
+            public LoadedCinematic(string name) : base(name) { }
+
+            public void Load() => DoLoad();
+        }
+
         [Theory]
         [InlineData(0, "btnYes", "Level1")]
         [InlineData(0, "btnNo", "HighScores")]
@@ -136,6 +144,15 @@ namespace Tests
             update(new[] { 0.05f });
             Assert.Equal("HighScores", GameState.Current.Name);
         });
+
+        [Fact]
+        public void Cinematic_ThatCannotBeRead_ReportsItsCause() => Run(() => InTempFolder(() =>
+        {
+            string name = "Broken-" + Guid.NewGuid();
+            File.WriteAllText("Content/Cinematics/" + name + ".xml", "<ArrayOfSerializedCinematicObject><Serialized");
+            Exception error = Assert.Throws<Exception>(() => new LoadedCinematic(name).Load());
+            Assert.IsType<InvalidOperationException>(error.InnerException);
+        }));
 
         [Fact]
         public void DirectorsCut_PlaysItsOwnLevelsWithPlayerSprite100() => Run(() =>

@@ -194,7 +194,7 @@ namespace JumpnBounce.GameStates
             }
             catch (Exception e)
             {
-                String s = e.Message;
+                throw new Exception("Could not load the cinematic " + Name + ": " + e.Message, e);
             }
             finally
             {
