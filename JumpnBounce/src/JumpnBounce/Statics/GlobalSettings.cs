@@ -102,7 +102,7 @@ namespace JumpnBounce.Statics
 		{
             if (System.IO.File.Exists("GlobalSettings.txt"))
             {
-                System.IO.FileStream fs = System.IO.File.OpenRead("GlobalSettings.txt");
+                using System.IO.FileStream fs = System.IO.File.OpenRead("GlobalSettings.txt");
                 System.Xml.Serialization.XmlSerializer xs = new System.Xml.Serialization.XmlSerializer(typeof(GlobalSettings));
                 Instance = (GlobalSettings)xs.Deserialize(fs);
                 fs.Close();

@@ -39,10 +39,10 @@ namespace JumpnBounce.Statics
             if (File.Exists("Content/Maps/" + levelname + ".txt"))
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(SerializableLevelSettings));
-                Stream reader = File.OpenRead("Content/Maps/" + levelname + ".txt");
+                using Stream reader = File.OpenRead("Content/Maps/" + levelname + ".txt");
                 XmlReaderSettings settings = new XmlReaderSettings();
                 settings.XmlResolver = null;
-                XmlReader xmlReader = XmlReader.Create(reader, settings);
+                using XmlReader xmlReader = XmlReader.Create(reader, settings);
                 SerializableLevelSettings data = (SerializableLevelSettings)serializer.Deserialize(xmlReader);
                 reader.Close();
 
