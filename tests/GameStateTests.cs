@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using DeRail_2D.Components.Draw;
 using DeRail_2D.Components.GameStates;
+using DeRail_2D.Components.Objects;
+using DeRail_2D.Components.Update;
 using Xunit;
 
 namespace Tests
@@ -27,6 +31,20 @@ namespace Tests
                 a.Active = false;
                 Assert.False(GameState.AnyoneActive);
                 Assert.Throws<Exception>(() => GameState.Activate(NewName()));
+            });
+        }
+
+        [Fact]
+        public void AStateWhoseDrawManagersShareAName_IsNotKept()
+        {
+            TestGame.Run(() =>
+            {
+                string name = NewName();
+                List<DrawManager> twins = new List<DrawManager> { new BasicDrawManager(TestGame.Game), new BasicDrawManager(TestGame.Game) };
+
+                Assert.Throws<ArgumentException>(() => new GameState(TestGame.Game, name, new ObjectManager(TestGame.Game), new List<UpdateManager>(), twins, false));
+
+                Assert.False(GameState.GameStateExists(name));
             });
         }
 

@@ -54,7 +54,6 @@ namespace DeRail_2D.Components.GameStates
             Name = name;
             if(GameStates.ContainsKey(name))
                 throw new Exception("GameState with this name (\""+name+"\") already exists.");
-            GameStates.Add(Name, this);
             DoneLoading = false;
             UpdateManagers = updatemanagers;
             DrawManagers = drawmanagers;
@@ -69,6 +68,7 @@ namespace DeRail_2D.Components.GameStates
             {
                 QuickUpdateManagers.Add(um.Name, um);
             }
+            GameStates.Add(Name, this);
             UpdateManagers.Sort();
             DrawManagers.Sort();
             if (activate)
