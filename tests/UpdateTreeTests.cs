@@ -5,6 +5,7 @@ using System.Threading;
 using DeRail_2D.Components.Objects;
 using DeRail_2D.Components.Threading;
 using DeRail_2D.Components.Update;
+using DeRail_2D.Utils.UpdateTree;
 using Microsoft.Xna.Framework;
 using Xunit;
 
@@ -55,6 +56,19 @@ namespace Tests
             manager.Update(frame);
             Assert.Equal(1, objects[0].Updates);
             Assert.All(objects.Skip(1), o => Assert.Equal(2, o.Updates));
+        }
+
+        [Fact]
+        public void UpdateTree_IsNoLongerUpdatingOnceItsObjectsAre()
+        {
+            TestGame unused = TestGame.Game;
+            UpdateTree tree = new UpdateTree(10f, UpdateTreeMode.UpdateTimeMode);
+            CountedObject counted = new CountedObject();
+            tree.AddObject(counted);
+
+            tree.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1 / 60.0)));
+
+            Assert.Equal((1, false), (counted.Updates, tree.Updating));
         }
 
         [Theory]

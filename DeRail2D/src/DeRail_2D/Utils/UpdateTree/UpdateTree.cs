@@ -45,6 +45,7 @@ namespace DeRail_2D.Utils.UpdateTree
                 UpdatingMutex.ReleaseMutex();
             }
             UpdateTime = (float)(DateTime.Now - UpdateStart).TotalMilliseconds;
+            this.Updating = false;
         }
     }
 }
