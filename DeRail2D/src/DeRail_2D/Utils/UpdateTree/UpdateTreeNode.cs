@@ -226,9 +226,11 @@ namespace DeRail_2D.Utils.UpdateTree {
 			ChildrenMutex.ReleaseMutex();
 
 			//Now distribute objects of this node to the children.
+			ObjectsMutex.WaitOne();
 			DistributeObjectsToChildren();
 			Objects.Clear();
 			Objects = null;
+			ObjectsMutex.ReleaseMutex();
 		}
 
 		/// <summary>
@@ -292,6 +294,12 @@ namespace DeRail_2D.Utils.UpdateTree {
 					Thread.Sleep(0);
 				}
 				ObjectsMutex.WaitOne();
+				if (Objects == null) {
+					//The node broke into children while we waited, so they take the object.
+					ObjectsMutex.ReleaseMutex();
+					AddObject(go);
+					return;
+				}
 				Objects.Add(go);
 				RegisterObjectNode(go.OID, this);
 				ObjectsMutex.ReleaseMutex();
@@ -425,6 +433,12 @@ namespace DeRail_2D.Utils.UpdateTree {
 			//If this isn't a leaf, we use lookup through root's dictionary to access the appropriate leaf.
 			if(Leaf) {
 				ObjectsMutex.WaitOne();
+				if (Objects == null) {
+					//The node broke into children while we waited, so the object is in one of them now.
+					ObjectsMutex.ReleaseMutex();
+					Tree.RemoveObject(go);
+					return;
+				}
 				Objects.Remove(go);
 				DeRegisterObjectNode(go.OID, this);
 				ObjectsMutex.ReleaseMutex();
