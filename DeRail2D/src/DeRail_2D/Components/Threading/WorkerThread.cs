@@ -25,12 +25,15 @@ namespace DeRail_2D.Components.Threading
 
 		protected void SetSuitableAffinity()
 		{
-			if (CoreThreads == null)
+			lock (AvailableCores)
 			{
-				CoreThreads = new Dictionary<int, int>(0);
-				for (int i = 0; i < AvailableCores.Length; i++)
+				if (CoreThreads == null)
 				{
-					CoreThreads.Add(AvailableCores[i], 0);
+					CoreThreads = new Dictionary<int, int>(0);
+					for (int i = 0; i < AvailableCores.Length; i++)
+					{
+						CoreThreads.Add(AvailableCores[i], 0);
+					}
 				}
 			}
 			int min = int.MaxValue;
