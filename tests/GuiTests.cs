@@ -7,11 +7,12 @@ using DeRail_2D.Components.GUI;
 using DeRail_2D.Components.GUI.Controls;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Sprites;
 using Xunit;
 
 namespace Tests
 {
-    /// <summary>The GUI library file, GUIBox and anchors (job 20).</summary>
+    /// <summary>The GUI library file, GUIBox, anchors, focus and bounds (job 20).</summary>
     public class GuiTests
     {
         /// <summary>Forgets the GUIs and serializer types held in memory, as a fresh start of the program would.</summary>
@@ -90,7 +91,6 @@ namespace Tests
         }
 
         [Fact]
-        [Fact]
         public void SetupGUIs_RegistersEachFontUnderItsOwnName()
         {
             TestGame.Run(() =>
@@ -101,6 +101,7 @@ namespace Tests
             });
         }
 
+        [Fact]
         public void GUIBox_AddsItsChildControlsToItsGui()
         {
             TestGame.Run(() =>
@@ -117,6 +118,84 @@ namespace Tests
                 Assert.Same(gui, child.GUI);
                 Assert.Same(box, child.Parent);
             });
+        }
+
+        [Fact]
+        public void ChildOfABox_FollowsTheBoxWhenItMoves()
+        {
+            TestGame.Run(() =>
+            {
+                GUI gui = new GUI("MovingBox");
+                GUIBox box = new GUIBox { Name = "Box", Position = new Vector2(40, 60) };
+                GUITexture child = new GUITexture { Name = "Child", Position = new Vector2(5, 6) };
+                box.Controls.Add(child);
+                gui.AddControl(box);
+                gui.Update(new GameTime());
+                Assert.Equal(new Vector2(45, 66), child.DrawPosition);
+
+                box.Position.X += 100;
+
+                Assert.Equal((new Vector2(145, 66), 145), (child.DrawPosition, child.Bounds.X));
+            });
+        }
+
+        [Fact]
+        public void Update_KeepsTheFocusOnItsControl_WhenAControlBeforeItIsShown()
+        {
+            TestGame.Run(() =>
+            {
+                GUI gui = new GUI("Focus");
+                GUIButton hidden = new GUIButton { Name = "Hidden", Order = 1, Visible = false };
+                gui.AddControl(hidden);
+                gui.AddControl(new GUIButton { Name = "Shown", Order = 2 });
+                gui.Initialize();
+                gui.SetFocus("Shown");
+
+                hidden.Visible = true;
+                gui.Update(new GameTime());
+
+                Assert.Equal(("Shown", "Shown"), (gui.InFocus.Name, gui.InFocusName));
+            });
+        }
+
+        [Fact]
+        public void LabelBounds_HoldItsTextWhereItIsDrawnOnItsSprite()
+        {
+            TestGame.Run(() =>
+            {
+                SpriteFont font = TestGame.Game.Content.Load<SpriteFont>("Fonts/Arial");
+                GUILabel label = new GUILabel(null, new Vector2(100, 100), "Label", new Sprite { SpriteSize = new Vector2(300, 60), Offset = Vector2.Zero }, "Hi", font);
+
+                Assert.Equal(new Rectangle(100, 100, 300, 60), label.Bounds);
+            });
+        }
+
+        [Fact]
+        public void Initialize_LoadsTheSpriteOfAnIdReadBeforeTheSpriteWasThere()
+        {
+            TestGame.Run(() =>
+            {
+                Sprite late = new Sprite(7001);
+                GUILabel label = new GUILabel { Name = "Late", SpriteID = late.SID };
+                TestGame.Game.SpriteManager.AddSprite(late);
+
+                label.Initialize();
+
+                TestGame.Game.SpriteManager.RemoveSprite(late);
+                Assert.Equal(new Rectangle(-16, -64, 32, 64), label.Bounds);
+            });
+        }
+
+        [Fact]
+        public void GUIDelegateManager_TakesADelegateUnderASecondName()
+        {
+            GUIDelegate click = c => { };
+            string first = "First-" + System.Guid.NewGuid(), second = "Second-" + System.Guid.NewGuid();
+
+            Assert.True(GUIDelegateManager.Add(first, click));
+            Assert.True(GUIDelegateManager.Add(second, click));
+
+            Assert.Equal((click, click, first), (GUIDelegateManager.Get(first), GUIDelegateManager.Get(second), GUIDelegateManager.GetName(click)));
         }
 
         [Theory]

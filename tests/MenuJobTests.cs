@@ -88,6 +88,7 @@ namespace Tests
             PuzzleRun.Current = currentLives == null ? null : new PuzzleRun(false, false, false) { Lives = currentLives.Value };
             GUI.ActivateGUI("MainMenu");
             Assert.Equal((canContinue, unlocked), (GUI.Current.GetControl("btnContinue").CanHaveFocus, GUI.Current.GetControl("btnDirector").CanHaveFocus));
+            Assert.Equal(canContinue ? "btnContinue" : "btnNewGame", GUI.Current.InFocus.Name);
         });
 
         [Fact]

@@ -418,6 +418,7 @@ namespace DeRail_2D.Components.GUI
 
             if( focusListDirty ) {
                 FocusList.Sort();
+                SetFocus( InFocusName );
             }
         }
 
@@ -427,6 +428,10 @@ namespace DeRail_2D.Components.GUI
         /// <param name="control"></param>
         public void SetFocus( GUIControl control )
         {
+            if( control.CanHaveFocus && control.Visible && !FocusList.Contains( control ) ) {
+                FocusList.Add( control );
+                FocusList.Sort();
+            }
             if( FocusList.Contains( control ) ) {
                 FocusIndex = FocusList.IndexOf( control );
                 InFocusName = control.Name;

@@ -16,7 +16,7 @@ namespace DeRail_2D.Components.GUI
             if (guidelegate == null) return false;
             if (Delegates.ContainsKey(name)) return false;
             Delegates.Add(name, guidelegate);
-            Keys.Add(guidelegate, name);
+            Keys.TryAdd(guidelegate, name);
             return true;
         }
 
@@ -43,7 +43,7 @@ namespace DeRail_2D.Components.GUI
             if (guidelegate == null) return false;
             if (GUIDelegates.ContainsKey(name)) return false;
             GUIDelegates.Add(name, guidelegate);
-            GUIKeys.Add(guidelegate, name);
+            GUIKeys.TryAdd(guidelegate, name);
             return true;
         }
 

@@ -73,6 +73,10 @@ namespace DeRail_2D.Components.GUI.Controls
 		/// </summary>
 		private bool calculatedbounds;
 		/// <summary>
+		/// The draw position the bounds were calculated at.
+		/// </summary>
+		private Vector2 boundsPosition;
+		/// <summary>
 		/// Gets the bounds of the control, it is NOT safe to set these values, instead use the set bounds method.
 		/// </summary>
 		[XmlIgnore]
@@ -80,8 +84,9 @@ namespace DeRail_2D.Components.GUI.Controls
 		{
 			get
 			{
-				if (!calculatedbounds || this.Moved)
+				if (!calculatedbounds || this.Moved || boundsPosition != DrawPosition)
 				{
+					boundsPosition = DrawPosition;
 					bounds = MakeBounds();
 				}
 				return bounds;
@@ -104,21 +109,20 @@ namespace DeRail_2D.Components.GUI.Controls
 		/// </summary>
 		[XmlIgnore]
 		private bool calculatedDrawPosition;
+		/// <summary>
+		/// The parent's bounds (or the safe area) the draw position was calculated in.
+		/// </summary>
+		private Rectangle anchorArea;
 		[XmlIgnore]
 		public Vector2 DrawPosition
 		{
 			get
 			{
-				if (!calculatedDrawPosition || this.Moved)
+				Rectangle area = (Parent != null) ? Parent.Bounds : GraphicsDevice.Viewport.TitleSafeArea;
+				if (!calculatedDrawPosition || this.Moved || area != anchorArea)
 				{
-					if (Parent != null)
-					{
-						drawPosition = GUIAnchors.CalculatePosition(ref Position, ref Anchor, Parent.Bounds);
-					}
-					else
-					{
-						drawPosition = GUIAnchors.CalculatePosition(ref Position, ref Anchor, GraphicsDevice.Viewport.TitleSafeArea);
-					}
+					drawPosition = GUIAnchors.CalculatePosition(ref Position, ref Anchor, area);
+					anchorArea = area;
 					calculatedDrawPosition = true;
 				}
 				return drawPosition;
@@ -143,6 +147,10 @@ namespace DeRail_2D.Components.GUI.Controls
 		[XmlAttribute]
 		public byte Seed;
 		/// <summary>
+		/// The ID of the Sprite, kept until the sprite can be loaded.
+		/// </summary>
+		private int spriteID = -1;
+		/// <summary>
 		/// The ID of the Sprite.
 		/// </summary>
 		[XmlAttribute]
@@ -154,10 +162,11 @@ namespace DeRail_2D.Components.GUI.Controls
 				{
 					return Sprite.SID;
 				}
-				return -1;
+				return spriteID;
 			}
 			set
 			{
+				spriteID = value;
 				if (value > 0)
 				{
 					Sprite = DeRailGame.Instance.SpriteManager.GetSprite(value);

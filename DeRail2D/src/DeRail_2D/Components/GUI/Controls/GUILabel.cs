@@ -76,6 +76,9 @@ namespace DeRail_2D.Components.GUI.Controls {
 			if (Font != null) {
 				Vector2 textsize = Font.MeasureString(Caption);
 				Vector2 truepos = DrawPosition + TextOffset - (CenteredText ? textsize * 0.5f : Vector2.Zero);
+				if (Sprite != null) {
+					truepos -= Sprite.Offset - (CenteredText ? Sprite.SpriteSize * 0.5f : Vector2.Zero);
+				}
 				Rectangle textrect = new Rectangle((int)truepos.X, (int)truepos.Y, (int)textsize.X, (int)textsize.Y);
 				return Rectangle.Union(base.MakeBounds(), textrect);
 			}
