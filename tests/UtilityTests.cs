@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using DeRail_2D.Components;
 using DeRail_2D.Components.Debug;
 using DeRail_2D.Components.Objects;
@@ -128,3 +129,8 @@ namespace Tests
         }
     }
 }
+                FieldInfo font = typeof(PerformanceHUD).GetField("Font", BindingFlags.NonPublic | BindingFlags.Instance);
+                object loaded = font.GetValue(TestGame.Game.PerformanceHUD);
+                font.SetValue(TestGame.Game.PerformanceHUD, null);
+                TestGame.Game.PerformanceHUD.Draw();
+                font.SetValue(TestGame.Game.PerformanceHUD, loaded);

@@ -26,7 +26,7 @@ namespace DeRail_2D.Components.Debug
 
         public void Draw() 
         {
-            if( Texture == null ) {
+            if( Texture == null || Font == null ) {
                 return;
             }
 
