@@ -4,16 +4,19 @@ using System.Linq;
 using System.Reflection;
 using DeRail_2D.Components;
 using DeRail_2D.Components.Debug;
+using DeRail_2D.Components.Draw;
 using DeRail_2D.Components.Objects;
 using DeRail_2D.Components.Physics;
+using DeRail_2D.Components.Sound;
 using DeRail_2D.Utils.Collections;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 namespace Tests
 {
-    /// <summary>NoDupeCollection, Debugger, PerformanceTracker/HUD and the Physics helpers (job 23).</summary>
+    /// <summary>NoDupeCollection, object ids, Debugger, PerformanceTracker/HUD and the Physics helpers (job 23), particle drawing (job 6), SoundManager (job 17).</summary>
     public class UtilityTests
     {
         private class DebuggerConsole : Debugger
@@ -36,6 +39,64 @@ namespace Tests
             items.Remove(first);
             Assert.Empty(items.Items);
             Assert.True(items.Add(twin));
+            items.Remove(first);
+            Assert.Empty(items.Items);
+        }
+
+        [Fact]
+        public void NewObjects_GetIdsNotGivenYet()
+        {
+            TestGame unused = TestGame.Game;
+            DeRailObject restored = new DeRailObject();
+            restored.AssignOID(DeRailObject.NextOID + 5);
+
+            List<DeRailObject> made = Enumerable.Range(0, 10).Select(i => new DeRailObject()).ToList();
+
+            Assert.DoesNotContain(made, o => o.OID == restored.OID);
+        }
+
+        private class TechniqueObject : DeRailObject
+        {
+            public string Technique;
+
+            public override bool Draw(GameTime gameTime, bool onlyOnce, string technique)
+            {
+                Technique = technique;
+                return true;
+            }
+        }
+
+        [Fact]
+        public void ParticleDrawManager_DrawsItsObjectsWithTheTechniqueAsked()
+        {
+            TestGame.Run(() =>
+            {
+                ParticleDrawManager manager = new ParticleDrawManager(TestGame.Game, "Techniques", 0);
+                TechniqueObject particles = new TechniqueObject();
+                manager.Subscribe(particles);
+
+                manager.DrawLogic(new GameTime(), "Glow");
+
+                Assert.Equal("Glow", particles.Technique);
+            });
+        }
+
+        [Fact]
+        public void SoundManager_KnowsWhichCuesExist_AndDisposesACueThatStopped()
+        {
+            TestGame.Run(() =>
+            {
+                SoundManager sounds = TestGame.Game.Components.OfType<SoundManager>().Single();
+                Assert.Equal((true, false), (SoundManager.Exists("Goal_1"), SoundManager.Exists("NoSuchCue")));
+                object owner = new object();
+                SoundManager.PlayCue("Goal_1", owner);
+                Cue cue = (Cue)typeof(SoundManager).GetField("TempCue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sounds);
+
+                SoundManager.StopCue("Goal_1", owner, AudioStopOptions.Immediate, true);
+                sounds.Update(new GameTime());
+
+                Assert.Equal((false, true), (SoundManager.IsPlaying("Goal_1", owner, true), cue.IsDisposed));
+            });
         }
 
         [Fact]
@@ -96,6 +157,11 @@ namespace Tests
                 device.Clear(Color.Transparent);
 
                 TestGame.Game.PerformanceHUD.Draw();
+                FieldInfo font = typeof(PerformanceHUD).GetField("Font", BindingFlags.NonPublic | BindingFlags.Instance);
+                object loaded = font.GetValue(TestGame.Game.PerformanceHUD);
+                font.SetValue(TestGame.Game.PerformanceHUD, null);
+                TestGame.Game.PerformanceHUD.Draw();
+                font.SetValue(TestGame.Game.PerformanceHUD, loaded);
 
                 device.SetRenderTarget(null);
                 Color[] pixels = new Color[200 * 200];
@@ -129,8 +195,3 @@ namespace Tests
         }
     }
 }
-                FieldInfo font = typeof(PerformanceHUD).GetField("Font", BindingFlags.NonPublic | BindingFlags.Instance);
-                object loaded = font.GetValue(TestGame.Game.PerformanceHUD);
-                font.SetValue(TestGame.Game.PerformanceHUD, null);
-                TestGame.Game.PerformanceHUD.Draw();
-                font.SetValue(TestGame.Game.PerformanceHUD, loaded);

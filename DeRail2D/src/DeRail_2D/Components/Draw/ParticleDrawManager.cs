@@ -54,7 +54,7 @@ namespace DeRail_2D.Components.Draw
             {
                 if (go != null)
                 {
-                    go.Draw(gameTime, true);
+                    go.Draw(gameTime, true, technique);
                 }
                 else
                 {

@@ -37,7 +37,7 @@ namespace DeRail_2D.Components.Objects
         public bool Updating { get; protected set; }
         public ObjectUpdateOrder UpdateOrder { get; set; }
 
-        public byte seed = (byte)(new Random((int)DateTime.Now.Ticks)).Next(255);
+        public byte seed = (byte)Random.Shared.Next(255);
         
         /// <summary>
         /// Lists of different collisions and physics types assigned to this object.
@@ -116,8 +116,8 @@ namespace DeRail_2D.Components.Objects
         public bool AssignOID(int oid)
         {
             OID = oid;
-            if (OID == NextOID)
-                NextOID++;
+            if (OID >= NextOID)
+                NextOID = OID + 1;
             return true;
         }
 

@@ -34,6 +34,7 @@ namespace DeRail_2D.Components.Sound {
 				for (int c = 0; c < Playing.Count; c++) {
 					if (Playing[c].Cue.IsStopped) {
 						if (Playing[c].Looped) {
+							Playing[c].Cue.Dispose();
 							Playing[c].Cue = SoundBank.GetCue(Playing[c].Name);
 							Playing[c].Cue.Play();
 						}
@@ -43,6 +44,7 @@ namespace DeRail_2D.Components.Sound {
 					}
 				}
 				for (int c = 0; c < RemoveQueue.Count; c++) {
+					RemoveQueue[c].Cue.Dispose();
 					Playing.Remove(RemoveQueue[c]);
 					PlayingByName[RemoveQueue[c].Name].Remove(RemoveQueue[c]);
 					if (PlayingByName[RemoveQueue[c].Name].Count == 0) {
@@ -58,7 +60,14 @@ namespace DeRail_2D.Components.Sound {
 		}
 		
 		protected bool pExists(string name) {
-			return (SoundBank.GetCue(name) != null);
+			try {
+				using (Cue cue = SoundBank.GetCue(name)) {
+					return (cue != null);
+				}
+			}
+			catch (ArgumentException) {
+				return false;
+			}
 		}
 
 		protected bool pPlayCue(string name, object owner, bool looped, bool pausable) {

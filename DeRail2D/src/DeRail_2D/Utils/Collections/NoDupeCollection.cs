@@ -71,8 +71,8 @@ namespace DeRail_2D.Utils.Collections
             if( item is IHasKey ) {
                 IHasKey keyed = (IHasKey)item;
                 if( KeyedItems.ContainsKey( keyed.UniqueKey ) ) {
+                    Items.Remove( KeyedItems[keyed.UniqueKey] );
                     KeyedItems.Remove( keyed.UniqueKey );
-                    Items.Remove( item );
                 }
             }
             else if( Contains( item ) ) {
