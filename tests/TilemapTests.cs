@@ -61,6 +61,19 @@ namespace Tests
         }
 
         [Fact]
+        public void Insert_IntoASplitTree_IsFoundByAViewOverPartOfIt()
+        {
+            List<Tile> tiles = Enumerable.Range(0, 1024).Select(i => new Tile(1, new Vector2(i % 32 * 16, i / 32 * 16))).ToList();
+            TileTree tree = new TileTree(new Rectangle(0, 0, 512, 512), tiles, 20, 64, new Rectangle(0, 0, 16, 16));
+            tree.Insert(new Tile(2, new Vector2(104, 104)));
+
+            Rectangle view = new Rectangle(100, 100, 50, 50);
+            List<Tile> seen = new List<Tile>();
+            tree.GetTiles(ref view, ref seen);
+            Assert.Contains(new Tile(2, new Vector2(104, 104)), seen);
+        }
+
+        [Fact]
         public void AddLayer_AddsALayerOnTheMapGridThatGetLayerFinds()
         {
             Tilemap map = MapWithLayers("Town");

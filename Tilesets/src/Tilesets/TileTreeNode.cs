@@ -41,6 +41,9 @@ namespace Tilesets
                 if (Rectangle.Contains(TileSize) || Rectangle.Intersects(TileSize))
                 {
                     Tiles.Add(tile); 
+                    if (!Leaf)
+                        foreach (TileTreeNode child in Children)
+                            child.Insert(tile, considerbirth, false);
                     if (considerbirth)
                         ConsiderBirth();
                     return true;
@@ -51,6 +54,9 @@ namespace Tilesets
             {
                 Rectangle = Rectangle.Union(Rectangle, TileSize);
                 Tiles.Add(tile);
+                if (!Leaf)
+                    foreach (TileTreeNode child in Children)
+                        child.Insert(tile, considerbirth, false);
                 if (considerbirth)
                     ConsiderBirth();
                 return true;
