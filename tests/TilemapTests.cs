@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -145,6 +147,17 @@ namespace Tests
                 Assert.Equal(new[] { "A", "B" }, loaded.TileLayers.Select(l => l.TilesetName));
                 for (int i = 0; i < 2; i++)
                     Assert.Equal(map.GetLayer(i).Tiles, loaded.GetLayer(i).Tiles);
+            });
+        }
+
+        [Fact]
+        public void LoadMap_OfACorruptMap_ThrowsWithTheCause()
+        {
+            TestGame.InTempFolder(() =>
+            {
+                File.WriteAllText("Content/Maps/Broken.map", "<Tilemap>");
+
+                Assert.IsType<InvalidOperationException>(Assert.ThrowsAny<Exception>(() => Tilemap.LoadMap("Broken")).InnerException);
             });
         }
 

@@ -43,7 +43,10 @@ namespace Tilesets
                         FileMode.Open, FileAccess.Read, FileShare.None);
                     loaded = (Tilemap)deserializer.Deserialize(tm);
                 }
-                catch (Exception) { }
+                catch (Exception e)
+                {
+                    throw new Exception("Could not load the map " + filename + ": " + e.Message, e);
+                }
                 finally
                 {
                     if (tm != null)
