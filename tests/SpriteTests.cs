@@ -51,6 +51,16 @@ namespace Tests
         }
 
         [Fact]
+        public void LoadFromFile_OfAMalformedSprite_Throws()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".sprite");
+            File.WriteAllText(file, "<Sprite>");
+
+            Assert.ThrowsAny<Exception>(() => Sprite.LoadFromFile(file, TestGame.Game.Content));
+            File.Delete(file);
+        }
+
+        [Fact]
         public void SaveToFile_ThenLoadFromFile_GivesBackTheSpriteAndItsAnimations()
         {
             TestGame.Run(() =>

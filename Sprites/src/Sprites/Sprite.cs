@@ -132,8 +132,10 @@ namespace Sprites
                 sprite.RefreshAnimations();
                 sprite.LoadTexture(content);
             }
-            catch (Exception)
-            { }
+            catch (Exception e)
+            {
+                throw new Exception("Could not load the sprite " + filename + ": " + e.Message, e);
+            }
             finally
             {
                 if (FS != null)
