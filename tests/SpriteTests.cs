@@ -57,6 +57,7 @@ namespace Tests
             File.WriteAllText(file, "<Sprite>");
 
             Assert.ThrowsAny<Exception>(() => Sprite.LoadFromFile(file, TestGame.Game.Content));
+            Assert.ThrowsAny<Exception>(() => Sprite.LoadFromFile(file, TestGame.Game.GraphicsDevice));
             File.Delete(file);
         }
 

@@ -162,8 +162,10 @@ namespace Sprites
                 sprite.RefreshAnimations();
                 sprite.LoadTexture(graphicsdevice);
             }
-            catch (Exception)
-            { }
+            catch (Exception e)
+            {
+                throw new Exception("Could not load the sprite " + filename + ": " + e.Message, e);
+            }
             finally
             {
                 if (FS != null)
