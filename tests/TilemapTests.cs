@@ -162,6 +162,28 @@ namespace Tests
         }
 
         [Fact]
+        public void DrawTile_OfAnIndexPastTheLastTile_DrawsNothing()
+        {
+            TestGame.Run(() =>
+            {
+                GraphicsDevice device = TestGame.Game.GraphicsDevice;
+                RenderTarget2D target = new RenderTarget2D(device, 16, 16);
+                device.SetRenderTarget(target);
+                device.Clear(Color.Transparent);
+                SpriteBatch batch = new SpriteBatch(device);
+
+                batch.Begin();
+                new Tileset("Red", Flat(16, 16, Color.Red)).DrawTile(new Rectangle(0, 0, 16, 16), Vector2.Zero, 1, batch);
+                batch.End();
+
+                device.SetRenderTarget(null);
+                Color[] pixels = new Color[16 * 16];
+                target.GetData(pixels);
+                Assert.Equal(Color.Transparent, pixels[8 * 16 + 8]);
+            });
+        }
+
+        [Fact]
         public void DrawLayer_DrawsOnlyThatLayer()
         {
             TestGame.Run(() =>

@@ -103,7 +103,7 @@ namespace Tilesets
         public void DrawTile(Rectangle view, Vector2 position, int tile, SpriteBatch spritebatch)
         {
             Vector2 dim = Dimensions;
-            if (tile > (dim.X * dim.Y))
+            if (tile >= (dim.X * dim.Y))
                 return;
 
             int Tiley = (int)(tile / dim.X);
