@@ -136,7 +136,7 @@ namespace Tilesets
 
             Rectangle finaldestination = new Rectangle((int)position.X, (int)position.Y, (int)this.TileSize.X - (int)edges.X, (int)this.TileSize.Y - (int)edges.Y);
             Rectangle tiledestination = new Rectangle((int)tilepos.X, (int)tilepos.Y, (int)this.TileSize.X - (int)edges.X, (int)this.TileSize.Y - (int)edges.Y);
-            if (tiledestination.Width > 0 || tiledestination.Height > 0)
+            if (tiledestination.Width > 0 && tiledestination.Height > 0)
                 spritebatch.Draw(this.Texture, finaldestination, tiledestination, Color.White);
         }
 
