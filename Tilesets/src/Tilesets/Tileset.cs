@@ -58,10 +58,11 @@ namespace Tilesets
 
             if (File.Exists("Content/Tilesets.xml"))
             {
-                Stream file = File.OpenRead("Content/Tilesets.xml");
-                XmlSerializer reader = new XmlSerializer(typeof(TilesetList));
-                list = (TilesetList)reader.Deserialize(file);
-                file.Close();
+                using (Stream file = File.OpenRead("Content/Tilesets.xml"))
+                {
+                    XmlSerializer reader = new XmlSerializer(typeof(TilesetList));
+                    list = (TilesetList)reader.Deserialize(file);
+                }
             }
 
             if (list != null)
