@@ -27,6 +27,20 @@ namespace Tests
             return texture;
         }
 
+        /// <summary>What draw leaves on a cleared render target of that size.</summary>
+        private static Color[] Drawn(int width, int height, Action<SpriteBatch> draw)
+        {
+            GraphicsDevice device = TestGame.Game.GraphicsDevice;
+            RenderTarget2D target = new RenderTarget2D(device, width, height);
+            device.SetRenderTarget(target);
+            device.Clear(Color.Transparent);
+            draw(new SpriteBatch(device));
+            device.SetRenderTarget(null);
+            Color[] pixels = new Color[width * height];
+            target.GetData(pixels);
+            return pixels;
+        }
+
         [Fact]
         public void GetEdges_SpansTheTilesOfEveryLayer()
         {
@@ -166,19 +180,13 @@ namespace Tests
         {
             TestGame.Run(() =>
             {
-                GraphicsDevice device = TestGame.Game.GraphicsDevice;
-                RenderTarget2D target = new RenderTarget2D(device, 16, 16);
-                device.SetRenderTarget(target);
-                device.Clear(Color.Transparent);
-                SpriteBatch batch = new SpriteBatch(device);
+                Color[] pixels = Drawn(16, 16, batch =>
+                {
+                    batch.Begin();
+                    new Tileset("Red", Flat(16, 16, Color.Red)).DrawTile(new Rectangle(0, 0, 16, 16), Vector2.Zero, 1, batch);
+                    batch.End();
+                });
 
-                batch.Begin();
-                new Tileset("Red", Flat(16, 16, Color.Red)).DrawTile(new Rectangle(0, 0, 16, 16), Vector2.Zero, 1, batch);
-                batch.End();
-
-                device.SetRenderTarget(null);
-                Color[] pixels = new Color[16 * 16];
-                target.GetData(pixels);
                 Assert.Equal(Color.Transparent, pixels[8 * 16 + 8]);
             });
         }
@@ -188,20 +196,13 @@ namespace Tests
         {
             TestGame.Run(() =>
             {
-                GraphicsDevice device = TestGame.Game.GraphicsDevice;
                 List<Tileset> tilesets = new List<Tileset> { new Tileset("Red", Flat(16, 16, Color.Red)), new Tileset("Blue", Flat(16, 16, Color.Blue)) };
                 Tilemap map = MapWithLayers("Red", "Blue");
                 map.setTile(0, 0, new Vector2(0, 0));
                 map.setTile(1, 0, new Vector2(16, 0));
-                RenderTarget2D target = new RenderTarget2D(device, 32, 16);
-                device.SetRenderTarget(target);
-                device.Clear(Color.Transparent);
 
-                map.DrawLayer(1, tilesets, new SpriteBatch(device));
+                Color[] pixels = Drawn(32, 16, batch => map.DrawLayer(1, tilesets, batch));
 
-                device.SetRenderTarget(null);
-                Color[] pixels = new Color[32 * 16];
-                target.GetData(pixels);
                 Assert.Equal(Color.Transparent, pixels[8 * 32 + 8]);
                 Assert.Equal(Color.Blue, pixels[8 * 32 + 24]);
             });
