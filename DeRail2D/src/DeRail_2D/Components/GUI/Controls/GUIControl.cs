@@ -84,9 +84,10 @@ namespace DeRail_2D.Components.GUI.Controls
 		{
 			get
 			{
-				if (!calculatedbounds || this.Moved || boundsPosition != DrawPosition)
+				Vector2 position = DrawPosition;
+				if (!calculatedbounds || this.Moved || boundsPosition != position)
 				{
-					boundsPosition = DrawPosition;
+					boundsPosition = position;
 					bounds = MakeBounds();
 				}
 				return bounds;
